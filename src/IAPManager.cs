@@ -264,6 +264,7 @@ public class IAPManager : IStoreListener
 		}
 		float amount = (float)product.metadata.localizedPrice;
 		UserProperties.totalMoneySpend += amount;
+		if (productId == AD_FREE_PRODUCT_ID) PlayerPrefs.SetInt(AD_FREE_KEY, 1);
 		MusicTwist.UI.ItemDiamondData itemDiamondData = getItemDiamondData(productId);
 		if (itemDiamondData != null) {
 			RubyAnalytics.logEventActionLabel("diamond_purchase", "package", productId, "state", "success");

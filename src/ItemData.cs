@@ -1,7 +1,5 @@
-using MusicTwist.NetworkCommand;
 using MusicTwist.UI;
 using MusicTwist;
-using MusicTwist.Firebase;
 using UnityEngine;
 using CloudOnce;
 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Themes = MusicTwist.GameSystem.THEME;
 
 namespace MusicTwist
 {

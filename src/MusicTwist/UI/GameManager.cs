@@ -11,6 +11,8 @@ using MusicTwist.JumpingBall;
 using UnityEngine.SceneManagement;
 using BackPressHandler = MusicTwist.UI.BackPressHandler;
 using MusicTwist.Parse;
+using LanreTec;
+using Theme = MusicTwist.GameSystem.THEME;
 
 namespace MusicTwist.UI
 {

@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using static MusicTwist.Score;
+using AdsManager = AdsService;
 
 namespace MusicTwist.UI
 {

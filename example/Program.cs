@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text;
+using MusicTwist;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+/// <summary>
+/// The start: does Unity's part (scenes, frames) and feeds the user's steps from the arguments:
+/// `look`, `tap NAME`, `tap screen`, `wait SECONDS`; `--autoplay` lets GameSystem tap the notes.
+/// </summary>
+public static class Launcher
+{
+	public const string FIRST_SCENE = "TwistTheBall-PlatformJumper/Scene/Songbook";
+
+	public static void registerAll()
+	{
+		SongbookScenes.register();
+		GameplayScenes.register();
+		AfterRoundScenes.register();
+		StoreScenes.register();
+		LeaderboardScenes.register();
+	}
+
+	/// <summary>Registers the setups, loads the songbook and runs its first frames.</summary>
+	public static void start(bool autoplay)
+	{
+		registerAll();
+		EngineLoop.loadScene(FIRST_SCENE);
+		GameSystem.instance.isAutoplay = autoplay;
+		EngineLoop.run(1);
+	}
+
+	public static int Main(string[] args)
+	{
+		CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
+		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+		start(Array.IndexOf(args, "--autoplay") >= 0);
+		for (int i = 0; i < args.Length; i++) {
+			switch (args[i]) {
+			case "look":
+				Console.WriteLine(look());
+				break;
+			case "wait":
+				EngineLoop.run(float.Parse(args[++i], CultureInfo.InvariantCulture));
+				break;
+			case "tap":
+				string name = args[++i];
+				Console.WriteLine("> tap " + name + (tap(name) ? "" : ": nothing to tap"));
+				EngineLoop.run(0.5f);
+				break;
+			}
+		}
+		EngineLoop.quit();
+		return 0;
+	}
+
+	static string path(Transform t)
+	{
+		return t.parent == null ? t.name : path(t.parent) + "/" + t.name;
+	}
+
+	/// <summary>The active scenes' visible texts and buttons, standing in for the screen.</summary>
+	public static string look()
+	{
+		StringBuilder screen = new StringBuilder("--- screen ---\n");
+		foreach (GameObject obj in EngineLoop.sceneObjects()) {
+			if (!obj.activeInHierarchy) continue;
+			if (obj.GetComponent<Button>() != null) {
+				Text label = obj.GetComponentInChildren<Text>();
+				screen.Append("[" + path(obj.transform) + "]" + (label != null && !string.IsNullOrEmpty(label.text) ? " " + label.text : "") + "\n");
+			} else if (obj.GetComponent<Text>() != null && !string.IsNullOrEmpty(obj.GetComponent<Text>().text)
+				&& (obj.transform.parent == null || obj.transform.parent.GetComponent<Button>() == null)) {
+				screen.Append(path(obj.transform) + ": " + obj.GetComponent<Text>().text + "\n");
+			}
+		}
+		return screen.ToString();
+	}
+
+	/// <summary>Presses the active button (or click handler) whose path ends with name; "screen" is the game.</summary>
+	public static bool tap(string name)
+	{
+		if (name == "screen") {
+			GameObject input = GameObject.FindGameObjectWithTag("InputTouch");
+			if (input == null) return false;
+			return click(input);
+		}
+		foreach (GameObject obj in EngineLoop.sceneObjects()) {
+			string p = path(obj.transform);
+			if (obj.activeInHierarchy && (p == name || p.EndsWith("/" + name)) && click(obj)) {
+				return true;
+			}
+		}
+		return false;
+	}
+
+	static bool click(GameObject obj)
+	{
+		Button button = obj.GetComponent<Button>();
+		if (button != null) {
+			button.onClick.Invoke();
+			return true;
+		}
+		bool clicked = false;
+		foreach (IPointerClickHandler handler in obj.GetComponents<IPointerClickHandler>()) {
+			handler.OnPointerClick(new PointerEventData());
+			clicked = true;
+		}
+		return clicked;
+	}
+}

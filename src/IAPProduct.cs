@@ -1,0 +1,47 @@
+using System.Collections.Generic;
+using Pathfinding.Serialization.JsonFx;
+using UnityEngine.Purchasing;
+
+/// <summary>
+/// A store product and the diamonds it gives.
+/// </summary>
+public class IAPProduct
+{
+	public string productId;
+	public int value;
+	public ProductType productType;
+
+	public IAPProduct()
+	{
+	}
+
+	public IAPProduct(string productId, int value) : this(productId, value, ProductType.Consumable)
+	{
+	}
+
+	public IAPProduct(string productId, int value, ProductType productType)
+	{
+		this.productId = productId;
+		this.value = value;
+		this.productType = productType;
+	}
+
+	/// <summary>
+	/// Reads a JSON array of products; never null (empty on bad data).
+	/// </summary>
+	public static List<IAPProduct> parse(string json)
+	{
+		List<IAPProduct> list = new List<IAPProduct>();
+		try {
+			IAPProduct[] items = JsonReader.Deserialize<IAPProduct[]>(json);
+			if (items != null) {
+				foreach (IAPProduct item in items) {
+					if (item != null && !string.IsNullOrEmpty(item.productId)) list.Add(item);
+				}
+			}
+		} catch (System.Exception e) {
+			MusicTwist.Utils.Log("IAPProduct", "parse error: " + e.Message);
+		}
+		return list;
+	}
+}

@@ -1,0 +1,57 @@
+using UnityEngine;
+
+namespace MusicTwist
+{
+	/// <summary>
+	/// The start: lives across scenes and starts the services nothing else starts.
+	/// </summary>
+	public class GameSystem : MonoBehaviour
+	{
+		public enum THEME { THEME_1, THEME_2 }
+
+		public static GameSystem instance;
+		public static int graphicLevel = 2;
+		public static string currentScene;
+		public static int currentThemeId;
+		public static THEME currentTheme;
+
+		public bool bgLine = true;
+		public bool isAutoplay;
+
+		/// <summary>
+		/// Set by the remote config callback, which runs on another thread; applied in Update.
+		/// </summary>
+		static volatile bool remoteConfigFetched;
+
+		void Awake()
+		{
+			instance = this;
+			DontDestroyOnLoad(gameObject);
+
+			RemoteConfig.getInstance().init(() => remoteConfigFetched = true);
+			RubyAnalytics.init();
+			ThemeHelper.initTheme();
+			IAPManager.loadProductsFromLocal();
+			IAPManager.init(null);
+			AdsService.Instance.ironSource.Initialize();
+			AdsService.Instance.ironSource.LoadInterstitial(true);
+		}
+
+		/// <summary>
+		/// After Awake so that a SoundManager of the same scene is awake and is the one used.
+		/// </summary>
+		void Start()
+		{
+			SoundManager sound = SoundManager.instance;
+		}
+
+		void Update()
+		{
+			if (remoteConfigFetched) {
+				remoteConfigFetched = false;
+				ThemeHelper.switchTheme();
+				AdsService.Instance.updateBanner();
+			}
+		}
+	}
+}

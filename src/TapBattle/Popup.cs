@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace TapBattle
+{
+	/// <summary>
+	/// Base of popup screens.
+	/// </summary>
+	public class Popup : MonoBehaviour
+	{
+	}
+}

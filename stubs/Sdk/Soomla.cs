@@ -1,0 +1,18 @@
+// Stand-in for the Soomla SDK (Soomla.Traceback, Soomla.Levelup): prints what it is given.
+using UnityEngine;
+
+namespace Soomla.Traceback
+{
+	public static class SoomlaTraceback
+	{
+		public static void Initialize(string appKey, string userId, bool debug)
+		{
+			Debug.Log("Soomla: Traceback initialize for user " + userId + " debug=" + debug);
+		}
+	}
+}
+
+namespace Soomla.Levelup
+{
+	public class Level { }
+}
