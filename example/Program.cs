@@ -13,7 +13,7 @@ using UnityEngine.UI;
 /// </summary>
 public static class Launcher
 {
-	public const string FIRST_SCENE = "TwistTheBall-PlatformJumper/Scene/Songbook";
+	public const string FIRST_SCENE = "TwistTheBall-PlatformJumper/Scene/Start";
 
 	public static void registerAll()
 	{
@@ -24,7 +24,7 @@ public static class Launcher
 		LeaderboardScenes.register();
 	}
 
-	/// <summary>Registers the setups, loads the songbook and runs its first frames.</summary>
+	/// <summary>Registers the setups, loads the first scene (GameSystem opens the songbook) and runs its first frames.</summary>
 	public static void start(bool autoplay)
 	{
 		registerAll();
@@ -67,7 +67,7 @@ public static class Launcher
 	{
 		StringBuilder screen = new StringBuilder("--- screen ---\n");
 		foreach (GameObject obj in EngineLoop.sceneObjects()) {
-			if (!obj.activeInHierarchy) continue;
+			if (!visible(obj.transform)) continue;
 			if (obj.GetComponent<Button>() != null) {
 				Text label = obj.GetComponentInChildren<Text>();
 				screen.Append("[" + path(obj.transform) + "]" + (label != null && !string.IsNullOrEmpty(label.text) ? " " + label.text : "") + "\n");
@@ -77,6 +77,16 @@ public static class Launcher
 			}
 		}
 		return screen.ToString();
+	}
+
+	/// <summary>Active and not under a faded-out CanvasGroup.</summary>
+	static bool visible(Transform t)
+	{
+		for (Transform p = t; p != null; p = p.parent) {
+			CanvasGroup group = p.GetComponent<CanvasGroup>();
+			if (group != null && group.alpha == 0) return false;
+		}
+		return t.gameObject.activeInHierarchy;
 	}
 
 	/// <summary>Presses the active button (or click handler) whose path ends with name; "screen" is the game.</summary>
@@ -89,7 +99,7 @@ public static class Launcher
 		}
 		foreach (GameObject obj in EngineLoop.sceneObjects()) {
 			string p = path(obj.transform);
-			if (obj.activeInHierarchy && (p == name || p.EndsWith("/" + name)) && click(obj)) {
+			if (visible(obj.transform) && (p == name || p.EndsWith("/" + name)) && click(obj)) {
 				return true;
 			}
 		}

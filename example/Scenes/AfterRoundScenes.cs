@@ -1,3 +1,4 @@
+using MusicTwist;
 using MusicTwist.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -72,6 +73,8 @@ public static class AfterRoundScenes
 	/// </summary>
 	public static void addChallengeButton(Transform parent)
 	{
-		Build.button(parent, "Challenge", () => SceneManager.LoadSceneAsync(CHALLENGE_SCENE), "Challenge");
+		// Shown when remote config enables challenges, as the songbook's challenge entry.
+		Build.button(parent, "Challenge", () => SceneManager.LoadSceneAsync(CHALLENGE_SCENE), "Challenge")
+			.gameObject.SetActive(RemoteConfig.getInstance().getConfigChallengeEnabled());
 	}
 }

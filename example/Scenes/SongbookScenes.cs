@@ -13,6 +13,7 @@ public static class SongbookScenes
 
 	public static void register()
 	{
+		EngineLoop.registerScene(SCENES + "Start", buildStart);
 		EngineLoop.registerScene(SCENES + "Songbook", buildSongbook);
 		EngineLoop.registerScene(SCENES + "LoadingSong", buildLoadingSong);
 		EngineLoop.registerScene(SCENES + "DialogSongRewarded", buildDialogSongRewarded);
@@ -22,7 +23,8 @@ public static class SongbookScenes
 		EngineLoop.registerPrefab("Dialog", buildDialog);
 	}
 
-	static void buildSongbook()
+	/// <summary>The first scene: GameSystem and the services that live across scenes; GameSystem opens the songbook.</summary>
+	static void buildStart()
 	{
 		// GameSystem's Awake uses the sound and ad services, so they come first.
 		SoundManager sound = Build.go("SoundManager").AddComponent<SoundManager>();
@@ -31,6 +33,10 @@ public static class SongbookScenes
 		ads.AddComponent<AdsService>();
 		ads.AddComponent<IronSourceAdsManager>();
 		Build.go("GameSystem").AddComponent<GameSystem>();
+	}
+
+	static void buildSongbook()
+	{
 		Build.go("SongPreviewer").AddComponent<SongPreviewer>();
 
 		Transform canvas = Build.go("Canvas").transform;
@@ -46,6 +52,8 @@ public static class SongbookScenes
 		Build.button(endless.transform, "Play", endless.onClickButtonPlay, "Play");
 		songbook.songHolderEndless = endless;
 
+		AfterRoundScenes.addShop(canvas);
+		AfterRoundScenes.addChallengeButton(canvas);
 		Build.text(canvas, "PluginVersionText");
 		Build.go("PluginVersion").AddComponent<GetPluginVersionScript>();
 	}

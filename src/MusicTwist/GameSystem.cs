@@ -1,9 +1,10 @@
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace MusicTwist
 {
 	/// <summary>
-	/// The start: lives across scenes and starts the services nothing else starts.
+	/// The start: lives across scenes, starts the services nothing else starts and opens the songbook.
 	/// </summary>
 	public class GameSystem : MonoBehaviour
 	{
@@ -43,6 +44,7 @@ namespace MusicTwist
 		void Start()
 		{
 			SoundManager sound = SoundManager.instance;
+			SceneManager.LoadSceneAsync("TwistTheBall-PlatformJumper/Scene/Songbook");
 		}
 
 		void Update()

@@ -59,7 +59,6 @@ namespace MusicTwist
             do { yield return null; } while (!sending.IsCompleted);
             if (!sending.IsCompletedSuccessfully) {
                 Exception e = sending.Exception != null ? sending.Exception.GetBaseException() : new TimeoutException();
-                Log(url + " failed: " + e.Message);
                 if (response.onError != null) response.onError(e.Message, null);
                 yield break;
             }
@@ -70,7 +69,6 @@ namespace MusicTwist
             if (reply.IsSuccessStatusCode && text != null) {
                 if (response.onSuccess != null) response.onSuccess(text);
             } else {
-                Log(url + " answered " + (int)reply.StatusCode);
                 if (response.onError != null) response.onError(reply.StatusCode.ToString(), text);
             }
         }

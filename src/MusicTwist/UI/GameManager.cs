@@ -1955,7 +1955,7 @@ namespace MusicTwist.UI
 						continue;
 					}
 				}
-				if (player.transform.position.z > distanceToStart - musicLatency * gameSpeed) {
+				if (!backgroundNoteStarted && player.transform.position.z > distanceToStart - musicLatency * gameSpeed) {
 					Log("playMp3 song: offsetTime = " + songData.offsetTime);
 					playBackgroundNote(0, mainTrack.notes[ 0 ].time);
 					SoundManager.instance.seekTo(0);
@@ -1978,14 +1978,14 @@ namespace MusicTwist.UI
 		}
 
 		/// <summary>
-		/// Taps once for each note whose time has passed since autoplay began.
+		/// Taps once for each note whose time, at the lap's speed, has passed since autoplay began.
 		/// </summary>
 		private IEnumerator startAutoplay() {
 			float startTime = Time.time;
 			player.freePlay = true;
 			int noteIndex = 0;
 			while (true) {
-				if (Time.time - startTime >= mainTrack.notes[noteIndex].time) {
+				if ((Time.time - startTime) * gameSpeed / DEFAULT_GAME_SPEED >= mainTrack.notes[noteIndex].time) {
 					noteIndex++;
 					player.MoveLeft();
 				}

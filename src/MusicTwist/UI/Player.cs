@@ -36,6 +36,7 @@ namespace MusicTwist.UI
 		public float dropHeight = 2f;
 
 		bool jumping;
+		bool earlyTap;
 		bool falling;
 		float jumpTime;
 		float fallTime;
@@ -101,6 +102,9 @@ namespace MusicTwist.UI
 				jumping = false;
 				if (dlg_onJumpDone()) {
 					gameManager.canvasManager.setPoint(gameManager.canvasManager.getPoint() + 1);
+					if (earlyTap) {
+						MoveLeft();
+					}
 				} else {
 					fall();
 				}
@@ -131,11 +135,17 @@ namespace MusicTwist.UI
 
 		/// <summary>
 		/// A tap: jumps to the lane of the platform after the one under the ball (platform names
-		/// are their spawn order). The start cube is the run-up: taps there are ignored.
+		/// are their spawn order). The start cube is the run-up: taps there are ignored. A tap just
+		/// before landing (the remote early-jump time) jumps again at landing.
 		/// </summary>
 		public void MoveLeft()
 		{
-			if (!isStarted || !freePlay || jumping || falling) {
+			if (jumping) {
+				earlyTap = animationTime - jumpTime <= RemoteConfig.getInstance().getEarlyJumpSupportedTime();
+				return;
+			}
+			earlyTap = false;
+			if (!isStarted || !freePlay || falling) {
 				return;
 			}
 			Transform platform = platformUnder();

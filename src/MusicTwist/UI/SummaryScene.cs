@@ -97,6 +97,8 @@ namespace MusicTwist.UI
 			RubyAnalytics.logEventAction("summary", RubyAnalytics.ACTION_CONTINUE);
 			gameManager.timeContinue++;
 			SceneManager.UnloadSceneAsync(SCENE);
+			// The round's camera and HUD moved out when it ended; they come back in with the round.
+			gameManager.startAppearanceEffect(null);
 			EventManager.TriggerEvent(new GameEvent("GameContinue"));
 		}
 
@@ -106,6 +108,7 @@ namespace MusicTwist.UI
 			RubyAnalytics.logEventAction("summary", RubyAnalytics.ACTION_RESTART);
 			if (GameManager.getGameMode() == GameManager.MODE_NOMAL) {
 				SceneManager.UnloadSceneAsync(SCENE);
+				gameManager.startAppearanceEffect(null);
 				EventManager.TriggerEvent(new GameEvent("GameRestart"));
 			} else {
 				// GameManager.onRestart rebuilds the level only in normal mode: other rounds reload their scene.
