@@ -89,7 +89,7 @@ public static class Launcher
 		return t.gameObject.activeInHierarchy;
 	}
 
-	/// <summary>Presses the active button (or click handler) whose path ends with name; "screen" is the game.</summary>
+	/// <summary>Presses the visible button (or click handler) that the name matches; "screen" is the game.</summary>
 	public static bool tap(string name)
 	{
 		if (name == "screen") {
@@ -99,11 +99,24 @@ public static class Launcher
 		}
 		foreach (GameObject obj in EngineLoop.sceneObjects()) {
 			string p = path(obj.transform);
-			if (visible(obj.transform) && (p == name || p.EndsWith("/" + name)) && click(obj)) {
+			if (visible(obj.transform) && matches(p, name) && click(obj)) {
 				return true;
 			}
 		}
 		return false;
+	}
+
+	/// <summary>The path ends with the name's last part and holds its other parts in order, e.g. "Crystal Rain/Unlock".</summary>
+	static bool matches(string path, string name)
+	{
+		string[] parts = name.Split('/');
+		string[] segments = path.Split('/');
+		if (segments[segments.Length - 1] != parts[parts.Length - 1]) return false;
+		int next = 0;
+		for (int i = 0; i < segments.Length - 1 && next < parts.Length - 1; i++) {
+			if (segments[i] == parts[next]) next++;
+		}
+		return next == parts.Length - 1;
 	}
 
 	static bool click(GameObject obj)
