@@ -22,6 +22,27 @@ public static class GameplayScenes
 		EngineLoop.registerPrefab("Tutorial", buildTutorial);
 		EngineLoop.registerScene(SCENES + "TwistTheme1", () => buildGameplay(true));
 		EngineLoop.registerScene(SCENES + "TwistTheme2", () => buildGameplay(false));
+		EngineLoop.registerScene(SCENES + "TestScene", buildTestScene);
+	}
+
+	/// <summary>The developers' platform test scene: testScene with a platform, a completion point and its test buttons.</summary>
+	static void buildTestScene()
+	{
+		testScene test = Build.go("TestScene").AddComponent<testScene>();
+		GameObject prefab = Resources.Load("Gameplay/Platform") as GameObject;
+		// A private [SerializeField], set as Unity's scene file would.
+		typeof(testScene).GetField("platformPrefab", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(test, prefab);
+		test.platform = Object.Instantiate(prefab);
+		test.comboHolderPrefab = Resources.Load("ComboHolder 2") as GameObject;
+		test.checkPoint = Build.go("CompletionPoint");
+		EndlessCheckPoint point = test.checkPoint.AddComponent<EndlessCheckPoint>();
+		point.titleText = Build.text(test.checkPoint.transform, "Title");
+		point.contentText = Build.text(test.checkPoint.transform, "Content");
+		point.flag = Build.go("Flag", test.checkPoint.transform);
+		test.player = Build.go("Ball");
+		point.player = test.player.AddComponent<Player>();
+		Build.button(null, "Test", test.test, "Lay out platforms");
+		Build.button(null, "TestPerfectPoint", test.testPerfectPoint, "Perfect point");
 	}
 
 	/// <summary>A box that raycasts hit and the renderers measure (unit cube scaled).</summary>
@@ -146,6 +167,7 @@ public static class GameplayScenes
 
 		GameObject screen = Build.go("screen");
 		screen.tag = "InputTouch";
+		screen.AddComponent<TouchListener>();
 		InputTouch input = screen.AddComponent<InputTouch>();
 		GameObject cameraMenu = Build.go("CameraMenu");
 		cameraMenu.AddComponent<Camera>();

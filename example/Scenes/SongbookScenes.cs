@@ -68,6 +68,9 @@ public static class SongbookScenes
 		holder.bgNewSong.sizeDelta = new Vector2(1000, 200);
 		holder.bgNewSong.gameObject.SetActive(false);
 		holder.title = Build.text(t, "Title");
+		TextShrinkDirector shrink = holder.title.gameObject.AddComponent<TextShrinkDirector>();
+		shrink.textObject = holder.title;
+		shrink.numChars = 20;
 		holder.descriptionText = Build.text(t, "Description").gameObject.AddComponent<LocalizedMappingText>();
 		holder.descriptionText.phraseName = "stars_to_unlock";
 
@@ -116,6 +119,7 @@ public static class SongbookScenes
 	{
 		GameObject root = Build.go("Dialog");
 		Dialog dialog = root.AddComponent<Dialog>();
+		root.AddComponent<CanvasGroup>();
 		dialog.textTitle = Build.text(root.transform, "Title");
 		dialog.textMessage = Build.text(root.transform, "Message");
 		dialog.button1 = Build.button(root.transform, "Button1", null, "");

@@ -55,6 +55,8 @@ namespace MusicTwist
                     // handler that finishes second is the one that sees both as true.
                     bool completeFileTrack = false;
                     bool completeFileAudio = false;
+                    // A file that failed first keeps the song failed when the other one succeeds.
+                    bool failed = false;
                     GameSystem.instance.StartCoroutine(showDialogDownloadProgress(songData.title));
                     GameSystem.instance.StartCoroutine(DownloadHelper.download(songData.urlAudio, mp3, delegate (WWW www)
                     {
@@ -62,13 +64,15 @@ namespace MusicTwist
                     }, delegate (bool isSuccess)
                     {
                         completeFileAudio = true;
-                        onDownloadComplete(songData, isSuccess, completeFileTrack, completeFileAudio);
+                        failed |= !isSuccess;
+                        onDownloadComplete(songData, !failed, completeFileTrack, completeFileAudio);
                     }));
                     Log(songData.urlTrack);
                     GameSystem.instance.StartCoroutine(DownloadHelper.download(songData.urlTrack, file, delegate (bool isSuccess)
                     {
                         completeFileTrack = true;
-                        onDownloadComplete(songData, isSuccess, completeFileTrack, completeFileAudio);
+                        failed |= !isSuccess;
+                        onDownloadComplete(songData, !failed, completeFileTrack, completeFileAudio);
                     }));
                     
                 }

@@ -27,6 +27,11 @@ namespace MusicTwist.UI
 			}
 		}
 
+		void Start()
+		{
+			TransformEffect.zoomAndFadeIn(transform);
+		}
+
 		/// <summary>Shows the texts; a button is named after its label so it can be found by it.</summary>
 		public Dialog setData(string title, string message, string[] labels)
 		{

@@ -4,14 +4,20 @@ using UnityEngine.EventSystems;
 namespace MusicTwist.UI
 {
 	/// <summary>
-	/// The game's touch area ("screen", tag "InputTouch"). Once the track is ready (OnGameStarted,
-	/// OnGameContinue) the first tap starts the round; later taps make the ball jump.
+	/// The game's touch area ("screen", tag "InputTouch"), tapped through its TouchListener. Once the
+	/// track is ready (OnGameStarted, OnGameContinue) the first tap starts the round; later taps make
+	/// the ball jump.
 	/// </summary>
-	public class InputTouch : MonoBehaviour, IPointerClickHandler
+	public class InputTouch : MonoBehaviour
 	{
 		public GameManager gameManager;
 
 		bool waitingForStart;
+
+		void Awake()
+		{
+			GetComponent<TouchListener>().onClick = onTap;
+		}
 
 		public void OnGameStarted()
 		{
@@ -23,7 +29,7 @@ namespace MusicTwist.UI
 			waitingForStart = true;
 		}
 
-		public void OnPointerClick(PointerEventData eventData)
+		void onTap(PointerEventData eventData)
 		{
 			if (waitingForStart) {
 				waitingForStart = false;

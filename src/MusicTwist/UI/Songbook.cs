@@ -35,6 +35,7 @@ namespace MusicTwist.UI
 				holder.setSongData(songData);
 				holders.Add(holder);
 			}
+			TextShrinkDirector.updateAllObjects();
 			songHolderEndless.setSongData(new SongData { songId = SongData.END_LESS, file = SongData.END_LESS, title = "Endless" });
 			startAppearanceEffect();
 			StartCoroutine(tickCountdown());
