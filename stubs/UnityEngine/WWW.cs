@@ -25,7 +25,12 @@ namespace UnityEngine
 		public WWW(string url)
 		{
 			address = mapUrl(url);
-			Task.Run(fetch);
+			// A local file is read at once; a download runs in the background.
+			if (address.StartsWith("file://", StringComparison.OrdinalIgnoreCase)) {
+				fetch().Wait();
+			} else {
+				Task.Run(fetch);
+			}
 		}
 
 		internal static string mapUrl(string url)
