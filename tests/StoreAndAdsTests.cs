@@ -1,0 +1,201 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using CloudOnce;
+using MusicTwist;
+using MusicTwist.UI;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using Xunit;
+
+public class StoreAndAdsTests : GameTest, IDisposable
+{
+	static readonly List<string> log = new List<string>();
+
+	public StoreAndAdsTests()
+	{
+		capture();
+	}
+
+	public void Dispose()
+	{
+		restore();
+	}
+
+	/// <summary>Collects the game's log (Debug.Log*) from all threads.</summary>
+	internal static void capture()
+	{
+		lock (log) log.Clear();
+		EngineLoop.log = line => { lock (log) log.Add(line); };
+	}
+
+	internal static int count(string text)
+	{
+		lock (log) return log.Count(line => line.Contains(text));
+	}
+
+	/// <summary>Steps frames until the condition holds or 5 s of real time passed.</summary>
+	internal static void until(Func<bool> condition)
+	{
+		Stopwatch watch = Stopwatch.StartNew();
+		while (!condition() && watch.Elapsed.TotalSeconds < 5) EngineLoop.step();
+	}
+
+	/// <summary>The remote-config values the next fetch reads; restore() sets them back to none.</summary>
+	internal static void remoteConfig(string json)
+	{
+		string file = Path.Combine(Path.GetTempPath(), "musictwist-tests-rc-" + Environment.ProcessId + ".json");
+		File.WriteAllText(file, json);
+		Environment.SetEnvironmentVariable("MUSICTWIST_REMOTE_CONFIG", file);
+	}
+
+	internal static void fetch()
+	{
+		bool done = false;
+		RemoteConfig.getInstance().init(() => done = true);
+		SpinWait.SpinUntil(() => done, 5000);
+	}
+
+	internal static void restore()
+	{
+		StoreStandIn.pays = false;
+		EngineLoop.log = Console.WriteLine;
+		string file = Environment.GetEnvironmentVariable("MUSICTWIST_REMOTE_CONFIG");
+		if (file != null) {
+			Environment.SetEnvironmentVariable("MUSICTWIST_REMOTE_CONFIG", null);
+			fetch();
+			File.Delete(file);
+		}
+	}
+
+	/// <summary>Plays the first song, the first lap by autoplay if asked, until the ball falls and the summary comes.</summary>
+	internal static void playRound(bool autoplay = false)
+	{
+		Launcher.tap("Emotional EDM/Play");
+		EngineLoop.run(4);
+		GameSystem.instance.isAutoplay = autoplay;
+		Launcher.tap("screen");
+		EngineLoop.run(12);
+		GameSystem.instance.isAutoplay = false;
+		until(() => find<SummaryScene>() != null);
+		EngineLoop.run(0.5f);
+	}
+
+	[Fact]
+	public void diamondStoreSellsPacksOnlyWhenPaid()
+	{
+		start();
+		SongHolder.openDiamondStore();
+		EngineLoop.run(0.5f);
+		Assert.Contains("Packs/Pack400/Price: $1.99", Launcher.look());
+		Assert.True(Launcher.tap("Buy100"));
+		EngineLoop.run(0.5f);
+		Assert.Equal(0, User.main.diamonds);
+		Assert.Contains("Message: The purchase did not go through.", Launcher.look());
+		Assert.Equal(0, Achievements.first_purchase.getLocalLevel());
+
+		StoreStandIn.pays = true;
+		Launcher.tap("Buy100");
+		EngineLoop.run(0.5f);
+		Assert.Equal(100, User.main.diamonds);
+		Assert.Contains("UserDiamonds/Text: 100", Launcher.look());
+		Assert.DoesNotContain("did not go through", Launcher.look());
+		Assert.Equal(1, Achievements.first_purchase.getLocalLevel());
+		Launcher.tap("Buy400");
+		EngineLoop.run(0.5f);
+		Assert.Equal(500, User.main.diamonds);
+		Assert.Equal(1, count("unlock first_purchase"));
+	}
+
+	[Fact]
+	public void adFreePurchaseStopsInterstitialsAndBanner()
+	{
+		remoteConfig("{\"enable_banner\": true}");
+		start();
+		until(() => count("IronSource: load banner") > 0);
+		Assert.False(IAPManager.isUnlockAds());
+		Launcher.tap("Shop");
+		EngineLoop.run(0.5f);
+		StoreStandIn.pays = true;
+		capture();
+		Launcher.tap("AdFree");
+		EngineLoop.run(0.5f);
+		Assert.True(IAPManager.isUnlockAds());
+		Assert.True(count("IronSource: hide banner") > 0);
+
+		IronSourceStandIn.makeInterstitialAvailable();
+		AdsService.Instance.showInterstitial();
+		AdsService.Instance.updateBanner();
+		EngineLoop.run(0.5f);
+		Assert.True(IronSource.Agent.isInterstitialReady());
+		Assert.Equal(0, count("IronSource: load banner") + count("IronSource: display banner"));
+		IronSource.Agent.showInterstitial();
+	}
+
+	[Fact]
+	public void rewardedVideoRewardsOnlyAFinishedVideo()
+	{
+		start();
+		Launcher.tap("Sky Runner/Watch");
+		EngineLoop.run(0.5f);
+		Assert.Contains("Message: No video is available right now.", Launcher.look());
+		Launcher.tap("OK");
+		IronSourceStandIn.makeRewardedVideoAvailable();
+		EngineLoop.run(0.5f);
+		Launcher.tap("Sky Runner/Watch");
+		EngineLoop.run(0.5f);
+		Assert.NotNull(find<DialogSongRewarded>());
+		Assert.False(IronSource.Agent.isRewardedVideoAvailable());
+
+		int rewards = 0;
+		IronSourceStandIn.makeRewardedVideoAvailable();
+		AdsService.Instance.ShowRewardedVideo("test", result => rewards++);
+		AdsService.Instance.OnFinishRewardVideo(RewardVideoResult.JUST_CLOSE);
+		Assert.Equal(0, rewards);
+	}
+
+	[Fact]
+	public void interstitialAtRoundEndWaitsForTheCappingTime()
+	{
+		start();
+		IronSourceStandIn.makeInterstitialAvailable();
+		IronSourceStandIn.makeInterstitialAvailable();
+		playRound();
+		Assert.Equal(1, count("IronSource: show interstitial"));
+		Launcher.tap("Home");
+		EngineLoop.run(1);
+		playRound();
+		Assert.Equal(1, count("IronSource: show interstitial"));
+		Assert.Equal(1, count("AdsService: interstitial capped"));
+		Launcher.tap("Home");
+		EngineLoop.run(120);
+		playRound();
+		Assert.Equal(2, count("IronSource: show interstitial"));
+	}
+
+	[Fact]
+	public void productListFromPrefsElseDefaultsAndUnknownProductNotSold()
+	{
+		Func<string> products = () => string.Join(" ", IAPManager.products.Select(p => p.productId + ":" + p.value + ":" + p.productType));
+		string adFree = Constant.APP_ID + ".adfree:0:NonConsumable";
+		string defaults = string.Join(" ", new[] { "small:100", "medium:400", "big:1500" }.Select(p => Constant.APP_ID + ".diamondpack." + p + ":Consumable")) + " " + adFree;
+		PlayerPrefs.SetString("iap_products", "[{\"productId\": \"x.diamondpack.50\", \"value\": 50}]");
+		IAPManager.loadProductsFromLocal();
+		Assert.Equal("x.diamondpack.50:50:Consumable " + adFree, products());
+		foreach (string stored in new[] { "[]", "not json", "" }) {
+			PlayerPrefs.SetString("iap_products", stored);
+			IAPManager.loadProductsFromLocal();
+			Assert.Equal(defaults, products());
+		}
+
+		start();
+		StoreStandIn.pays = true;
+		IAPManager.getInstance().purchaseProduct(Constant.APP_ID + ".diamondpack.huge");
+		EngineLoop.run(0.5f);
+		Assert.Equal(0, User.main.diamonds);
+		Assert.Equal(1, count("Not purchasing product"));
+	}
+}
