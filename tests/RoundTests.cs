@@ -22,17 +22,6 @@ public class RoundTests : GameTest, IDisposable
 		GameManager.setGameMode(GameManager.MODE_NOMAL);
 	}
 
-	/// <summary>Steps frames until the condition holds; false after 10 s of real time.</summary>
-	internal static bool until(Func<bool> condition)
-	{
-		Stopwatch watch = Stopwatch.StartNew();
-		while (!condition()) {
-			if (watch.Elapsed.TotalSeconds > 10) return false;
-			EngineLoop.step();
-		}
-		return true;
-	}
-
 	static FieldInfo member(Type type, string name)
 	{
 		return type.GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static);

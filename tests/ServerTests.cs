@@ -81,7 +81,7 @@ public class ServerTests : GameTest, IDisposable
 		start();
 		Launcher.tap("Sky Runner/Watch");
 		string mine = "{\"playerId\": \"" + ParseClient.playerId() + "\", \"songId\": \"Emotional EDM\"}";
-		Assert.True(waitFor(() => post("/unlockedSongs", mine).Contains("Sky Runner")));
+		Assert.True(until(() => post("/unlockedSongs", mine).Contains("Sky Runner")));
 	}
 
 	[Fact]
@@ -90,7 +90,7 @@ public class ServerTests : GameTest, IDisposable
 		Score.saveScore(EDM, 20, 1);
 		start();
 		Launcher.tap("Emotional EDM/Play");
-		Assert.True(waitFor(() => cached().Count == 4));
+		Assert.True(until(() => cached().Count == 4));
 		relaunch();
 		Assert.Equal("3", row("Emotional EDM").textRank.text);
 	}
@@ -101,14 +101,14 @@ public class ServerTests : GameTest, IDisposable
 		Score.saveScore(EDM, 20, 1);
 		start();
 		Assert.True(Launcher.tap("Emotional EDM/Leaderboard"));
-		Assert.True(waitFor(() => find<LeaderboardScene>() != null && find<LeaderboardScene>().rows[3].gameObject.activeSelf));
+		Assert.True(until(() => find<LeaderboardScene>() != null && find<LeaderboardScene>().rows[3].gameObject.activeSelf));
 		LeaderboardScene board = find<LeaderboardScene>();
 		Assert.Equal(new[] { "1. Mia  40", "2. Ann  40", "3. You  20", "4. Leo  12" }, board.rows.Take(4).Select(r => r.text));
 		Assert.False(board.rows[4].gameObject.activeSelf);
 		Assert.Equal("3", row("Emotional EDM").textRank.text);
 
 		Assert.True(Launcher.tap("Leaderboard/Back"));
-		Assert.True(waitFor(() => find<LeaderboardScene>() == null && !find<Songbook>().isAnimating));
+		Assert.True(until(() => find<LeaderboardScene>() == null && !find<Songbook>().isAnimating));
 		Assert.True(Launcher.tap("Emotional EDM/Play"));
 	}
 
@@ -118,15 +118,15 @@ public class ServerTests : GameTest, IDisposable
 		post("/challengeRecord", "{\"challengeId\": \"challenge_1\", \"playerId\": \"rival\", \"record\": {\"name\": \"Rival\", \"score1\": 5}, \"completion\": 1}");
 		start(true);
 		Assert.True(Launcher.tap("Challenge"));
-		Assert.True(waitFor(() => Launcher.tap("Play3")));
-		Assert.True(waitFor(() => find<GameManager>() != null));
+		Assert.True(until(() => Launcher.tap("Play3")));
+		Assert.True(until(() => find<GameManager>() != null));
 		EngineLoop.run(1);
 		Launcher.tap("screen");
 		// Autoplay scores; then the player stops tapping and the ball falls.
-		Assert.True(waitFor(() => find<CanvasManager>().getPoint() >= 10));
+		Assert.True(until(() => find<CanvasManager>().getPoint() >= 10));
 		find<Player>().lockTouch();
-		Assert.True(waitFor(() => Launcher.tap("Summary/Home")));
-		Assert.True(waitFor(() => ChallengeScene.challengeData.records.Exists(r => r.playerId == "rival")));
+		Assert.True(until(() => Launcher.tap("Summary/Home")));
+		Assert.True(until(() => ChallengeScene.challengeData.records.Exists(r => r.playerId == "rival")));
 		MyRecord mine = ChallengeScene.challengeData.myRecord;
 		Assert.True(mine.score3 > 0);
 		Assert.Equal(mine.score3, ChallengeScene.challengeData.records.Find(r => r.playerId == ParseClient.playerId()).score3);
@@ -138,7 +138,7 @@ public class ServerTests : GameTest, IDisposable
 		Score.saveScore(EDM, 20, 1);
 		start();
 		ParseClient.checkToFetchFriendLeaderboard(EDM);
-		Assert.True(waitFor(() => ownCachedScore() == 20));
+		Assert.True(until(() => ownCachedScore() == 20));
 		Score.saveScore(EDM, 30, 1);
 		ParseClient.checkToFetchFriendLeaderboard(EDM);
 		runAWhile();
@@ -146,7 +146,7 @@ public class ServerTests : GameTest, IDisposable
 
 		PlayerPrefs.SetString("leaderboard_time_" + EDM, DateTime.UtcNow.AddHours(-25).Ticks.ToString());
 		ParseClient.checkToFetchFriendLeaderboard(EDM);
-		Assert.True(waitFor(() => ownCachedScore() == 30));
+		Assert.True(until(() => ownCachedScore() == 30));
 	}
 
 	[Fact]
@@ -154,7 +154,7 @@ public class ServerTests : GameTest, IDisposable
 	{
 		start();
 		ParseClient.fetchFriendLeaderboard(EDM, null);
-		Assert.True(waitFor(() => cached().Count == 4));
+		Assert.True(until(() => cached().Count == 4));
 		Assert.Equal(0, Score.getRankInFriendLeaderboard(EDM));
 		Score.saveScore(EDM, 12, 1);
 		Assert.Equal(3, Score.getRankInFriendLeaderboard(EDM));
@@ -167,7 +167,7 @@ public class ServerTests : GameTest, IDisposable
 	{
 		start();
 		ParseClient.fetchFriendLeaderboard(EDM, null);
-		Assert.True(waitFor(() => cached().Count == 4));
+		Assert.True(until(() => cached().Count == 4));
 		string url;
 		HttpListener failing = listen(c => {
 			c.Response.StatusCode = 500;
@@ -178,10 +178,10 @@ public class ServerTests : GameTest, IDisposable
 		bool fetched = false;
 		Func<int> errors = () => { lock (logs) return logs.Count(l => l.StartsWith("ParseClient: leaderboard " + EDM)); };
 		ParseClient.fetchFriendLeaderboard(EDM, records => fetched = true);
-		Assert.True(waitFor(() => errors() == 1));
+		Assert.True(until(() => errors() == 1));
 		failing.Close();
 		ParseClient.fetchFriendLeaderboard(EDM, records => fetched = true);
-		Assert.True(waitFor(() => errors() == 2));
+		Assert.True(until(() => errors() == 2));
 		Assert.False(fetched);
 		Assert.Equal(4, cached().Count);
 		Assert.DoesNotContain(cached(), r => r.name == "Bad");

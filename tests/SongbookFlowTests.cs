@@ -30,18 +30,6 @@ public class SongbookFlowTests : GameTest, IDisposable
 		if (configChanged) ServerTests.useRemoteConfig(null);
 	}
 
-	/// <summary>Frames until the condition holds or 10 s of real time passed.</summary>
-	internal static bool waitFor(Func<bool> condition)
-	{
-		Stopwatch watch = Stopwatch.StartNew();
-		while (!condition()) {
-			if (watch.Elapsed.TotalSeconds > 10) return false;
-			EngineLoop.step();
-			Thread.Sleep(1);
-		}
-		return true;
-	}
-
 	internal static int freePort()
 	{
 		TcpListener free = new TcpListener(IPAddress.Loopback, 0);
@@ -112,13 +100,13 @@ public class SongbookFlowTests : GameTest, IDisposable
 		Assert.True(Launcher.tap(FAR + "/Play"));
 		EngineLoop.step();
 		Assert.Equal(FAR, find<LoadingProgress>().textTitle.text);
-		Assert.True(waitFor(() => find<GameManager>() != null));
+		Assert.True(until(() => find<GameManager>() != null));
 		Assert.Equal(1, PlayerPrefs.GetInt(REVISION, 0));
 		Assert.Equal(2, requests);
 
 		relaunch();
 		Launcher.tap(FAR + "/Play");
-		Assert.True(waitFor(() => find<GameManager>() != null));
+		Assert.True(until(() => find<GameManager>() != null));
 		Assert.Equal(2, requests);
 
 		// A new revision is downloaded although the files are there.
@@ -127,7 +115,7 @@ public class SongbookFlowTests : GameTest, IDisposable
 		try {
 			relaunch();
 			Launcher.tap(FAR + "/Play");
-			Assert.True(waitFor(() => find<GameManager>() != null));
+			Assert.True(until(() => find<GameManager>() != null));
 			Assert.Equal(4, requests);
 			Assert.Equal(2, PlayerPrefs.GetInt(REVISION, 0));
 		} finally {
@@ -142,14 +130,14 @@ public class SongbookFlowTests : GameTest, IDisposable
 		serveSongs();
 		start();
 		Launcher.tap(FAR + "/Play");
-		Assert.True(waitFor(() => dialogMessage() == LeanLocalization.GetTranslationText("network_error_msg")));
+		Assert.True(until(() => dialogMessage() == LeanLocalization.GetTranslationText("network_error_msg")));
 		EngineLoop.step();
 		Assert.Null(find<LoadingProgress>());
 		Assert.Equal(0, PlayerPrefs.GetInt(REVISION, 0));
 		Assert.True(Launcher.tap("Dialog(Clone)/OK"));
 		failing = "none";
 		Assert.True(Launcher.tap(FAR + "/Play"));
-		Assert.True(waitFor(() => find<GameManager>() != null));
+		Assert.True(until(() => find<GameManager>() != null));
 	}
 
 	[Fact]
@@ -160,7 +148,7 @@ public class SongbookFlowTests : GameTest, IDisposable
 		serveSongs();
 		start();
 		Launcher.tap(FAR + "/Play");
-		Assert.True(waitFor(() => dialogMessage() != null || find<GameManager>() != null));
+		Assert.True(until(() => dialogMessage() != null || find<GameManager>() != null));
 		Assert.Equal(LeanLocalization.GetTranslationText("network_error_msg"), dialogMessage());
 		Assert.Equal(0, PlayerPrefs.GetInt(REVISION, 0));
 	}
@@ -175,7 +163,7 @@ public class SongbookFlowTests : GameTest, IDisposable
 
 		IronSourceStandIn.makeRewardedVideoAvailable();
 		Assert.True(Launcher.tap("Sky Runner/Watch"));
-		Assert.True(waitFor(() => find<DialogSongRewarded>() != null && find<DialogSongRewarded>().textSongTitle.text == "Sky Runner"));
+		Assert.True(until(() => find<DialogSongRewarded>() != null && find<DialogSongRewarded>().textSongTitle.text == "Sky Runner"));
 		Assert.True(row("Sky Runner").buttonPlay.activeInHierarchy);
 		relaunch();
 		Assert.True(row("Sky Runner").buttonPlay.activeInHierarchy);
@@ -190,13 +178,13 @@ public class SongbookFlowTests : GameTest, IDisposable
 		Assert.Equal("Unlock this song for 100 diamonds?", dialogMessage());
 		Launcher.tap("Dialog(Clone)/Yes");
 		Assert.Equal(50, User.main.diamonds);
-		Assert.True(waitFor(() => find<GameManager>() != null));
+		Assert.True(until(() => find<GameManager>() != null));
 
 		relaunch();
 		Launcher.tap("Crystal Rain/Locked/Unlock");
 		Assert.Equal(LeanLocalization.GetTranslationText("not_enough_diamond"), dialogMessage());
 		Launcher.tap("Dialog(Clone)/Yes");
-		Assert.True(waitFor(() => find<DiamondStore>() != null));
+		Assert.True(until(() => find<DiamondStore>() != null));
 		Assert.Equal(50, User.main.diamonds);
 	}
 
@@ -205,7 +193,7 @@ public class SongbookFlowTests : GameTest, IDisposable
 	{
 		start();
 		Launcher.tap(NEON + "/Locked/Unlock");
-		Assert.True(waitFor(() => find<DialogUnlockSong>() != null && find<DialogUnlockSong>().textPrice.text == "100"));
+		Assert.True(until(() => find<DialogUnlockSong>() != null && find<DialogUnlockSong>().textPrice.text == "100"));
 		Launcher.tap("DialogUnlockSong/Pay");
 		Assert.Equal(LeanLocalization.GetTranslationText("not_enough_diamond"), dialogMessage());
 		Launcher.tap("Dialog(Clone)/No");
@@ -213,7 +201,7 @@ public class SongbookFlowTests : GameTest, IDisposable
 		User.main.diamonds = 100;
 		Launcher.tap("DialogUnlockSong/Pay");
 		Assert.Equal(0, User.main.diamonds);
-		Assert.True(waitFor(() => find<GameManager>() != null));
+		Assert.True(until(() => find<GameManager>() != null));
 		relaunch();
 		Assert.True(row(NEON).buttonPlay.activeInHierarchy);
 	}
@@ -224,8 +212,8 @@ public class SongbookFlowTests : GameTest, IDisposable
 		IronSourceStandIn.makeRewardedVideoAvailable();
 		start();
 		Launcher.tap(NEON + "/Locked/Unlock");
-		Assert.True(waitFor(() => Launcher.tap("DialogUnlockSong/WatchAd")));
-		Assert.True(waitFor(() => find<DialogSongRewarded>() != null && find<DialogSongRewarded>().textSongTitle.text == NEON));
+		Assert.True(until(() => Launcher.tap("DialogUnlockSong/WatchAd")));
+		Assert.True(until(() => find<DialogSongRewarded>() != null && find<DialogSongRewarded>().textSongTitle.text == NEON));
 		SongHolder neon = row(NEON);
 		Assert.True(neon.buttonPlay.activeInHierarchy);
 		EngineLoop.run(1);
@@ -236,7 +224,7 @@ public class SongbookFlowTests : GameTest, IDisposable
 		relaunch();
 		neon = row(NEON);
 		Assert.True(neon.buttonPlay.activeInHierarchy);
-		Assert.True(waitFor(() => !neon.buttonPlay.activeInHierarchy));
+		Assert.True(until(() => !neon.buttonPlay.activeInHierarchy));
 		Assert.True(neon.btnUnlock.activeInHierarchy);
 		Assert.False(neon.textCountdown.gameObject.activeSelf);
 		relaunch();
@@ -249,7 +237,7 @@ public class SongbookFlowTests : GameTest, IDisposable
 		start();
 		Assert.True(row("Night Pulse").bgNewSong.gameObject.activeSelf);
 		Launcher.tap("Night Pulse/Play");
-		Assert.True(waitFor(() => find<GameManager>() != null));
+		Assert.True(until(() => find<GameManager>() != null));
 		relaunch();
 		Assert.False(row("Night Pulse").bgNewSong.gameObject.activeSelf);
 	}

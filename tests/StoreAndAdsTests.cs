@@ -37,13 +37,6 @@ public class StoreAndAdsTests : GameTest, IDisposable
 		lock (log) return log.Count(line => line.Contains(text));
 	}
 
-	/// <summary>Steps frames until the condition holds or 5 s of real time passed.</summary>
-	internal static void until(Func<bool> condition)
-	{
-		Stopwatch watch = Stopwatch.StartNew();
-		while (!condition() && watch.Elapsed.TotalSeconds < 5) EngineLoop.step();
-	}
-
 	/// <summary>The remote-config values the next fetch reads; restore() sets them back to none.</summary>
 	internal static void remoteConfig(string json)
 	{

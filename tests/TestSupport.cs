@@ -1,5 +1,7 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -27,6 +29,19 @@ public abstract class GameTest
 	protected static void start(bool autoplay = false)
 	{
 		Launcher.start(autoplay);
+	}
+
+	/// <summary>Steps frames until the condition holds; false after 10 s of real time (replies and
+	/// song parsing run on other threads).</summary>
+	internal static bool until(Func<bool> condition)
+	{
+		Stopwatch watch = Stopwatch.StartNew();
+		while (!condition()) {
+			if (watch.Elapsed.TotalSeconds > 10) return false;
+			EngineLoop.step();
+			Thread.Sleep(1);
+		}
+		return true;
 	}
 
 	protected static T find<T>() where T : UnityEngine.Object
