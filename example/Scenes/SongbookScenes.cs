@@ -40,10 +40,9 @@ public static class SongbookScenes
 		Build.go("SongPreviewer").AddComponent<SongPreviewer>();
 
 		Transform canvas = Build.go("Canvas").transform;
-		Build.text(Build.add<StarUIDirector>(canvas, "Stars").transform, "Text");
-		Build.text(Build.add<DiamondUIDirector>(canvas, "Diamonds").transform, "Text");
-
 		Songbook songbook = Build.add<Songbook>(canvas, "Songbook");
+		Build.text(Build.add<StarUIDirector>(songbook.transform, "Stars").transform, "Text");
+		Build.text(Build.add<DiamondUIDirector>(songbook.transform, "Diamonds").transform, "Text");
 		songbook.gameObject.AddComponent<CanvasGroup>();
 		songbook.list = Build.go("List", songbook.transform).transform;
 		SongHolderEndless endless = Build.add<SongHolderEndless>(songbook.transform, "Endless");
