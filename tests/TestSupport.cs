@@ -18,8 +18,19 @@ public abstract class GameTest
 		Environment.SetEnvironmentVariable("MUSICTWIST_DATA", dir);
 	}
 
+	/// <summary>Unless a test sets its own, the settings point the game server at a closed port of this
+	/// machine, so that no test looks up the default server's host.</summary>
+	static void offlineRemoteConfig()
+	{
+		if (Environment.GetEnvironmentVariable("MUSICTWIST_REMOTE_CONFIG") != null) return;
+		string file = Path.Combine(Path.GetTempPath(), "musictwist-tests-offline-" + Environment.ProcessId + ".json");
+		File.WriteAllText(file, "{\"server_url\": \"http://127.0.0.1:1/parse\"}");
+		Environment.SetEnvironmentVariable("MUSICTWIST_REMOTE_CONFIG", file);
+	}
+
 	protected GameTest()
 	{
+		offlineRemoteConfig();
 		EngineLoop.reset();
 		EngineLoop.pacing = false;
 		PlayerPrefs.DeleteAll();
