@@ -28,7 +28,7 @@ namespace MusicTwist
 			bool success = string.IsNullOrEmpty(www.error) && www.bytes != null && www.bytes.Length > 0;
 			if (success) {
 				try {
-					Directory.CreateDirectory(Path.GetDirectoryName(savePath));
+					Utils.ensureFolderExists(Path.GetDirectoryName(savePath));
 					File.WriteAllBytes(savePath, www.bytes);
 				} catch (Exception e) {
 					Utils.Log("DownloadHelper", "save failed: " + e.Message);
