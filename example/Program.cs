@@ -119,16 +119,25 @@ public static class Launcher
 		return next == parts.Length - 1;
 	}
 
+	/// <summary>As Unity's event system: an exception from a click handler is logged and the game goes on.</summary>
 	static bool click(GameObject obj)
 	{
 		Button button = obj.GetComponent<Button>();
 		if (button != null) {
-			button.onClick.Invoke();
+			try {
+				button.onClick.Invoke();
+			} catch (Exception e) {
+				Debug.LogError(e.ToString());
+			}
 			return true;
 		}
 		bool clicked = false;
 		foreach (IPointerClickHandler handler in obj.GetComponents<IPointerClickHandler>()) {
-			handler.OnPointerClick(new PointerEventData());
+			try {
+				handler.OnPointerClick(new PointerEventData());
+			} catch (Exception e) {
+				Debug.LogError(e.ToString());
+			}
 			clicked = true;
 		}
 		return clicked;

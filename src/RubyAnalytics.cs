@@ -10,7 +10,7 @@ using UnityEngine.Analytics;
 /// Fans events out to Unity Analytics, Facebook, Firebase and AppsFlyer; events and user properties
 /// are dropped until init has run.
 /// </summary>
-public class RubyAnalytics
+public class RubyAnalytics : MonoBehaviour
 {
     public const string ACTION_HOME = "home";
     public const string ACTION_CONTINUE = "continue";
@@ -71,6 +71,8 @@ public class RubyAnalytics
 
         logEventCount(category);
         logAppFlyerEvent(category);
+        // AppsFlyer answers with a message to the start scene's object of this name: didReceiveConversionData.
+        AppsFlyer.loadConversionData("RubyAnalytics");
         // Set after the session events are logged, so those events are dropped by the isInitted
         // checks in logEvent and logFirebaseEvent; AppsFlyer still gets them.
         isInitted = true;

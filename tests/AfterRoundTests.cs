@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using System.Threading;
 using Lean.Localization;
 using MusicTwist;
 using MusicTwist.JumpingBall;
@@ -192,8 +191,6 @@ public class AfterRoundTests : GameTest, IDisposable
 		Assert.True(Launcher.tap("Endless/Play"));
 		Assert.True(until(() => find<GameManager>() != null));
 		GameManager gm = find<GameManager>();
-		// The endless song is read on a thread before the platforms are laid.
-		Assert.True(SpinWait.SpinUntil(() => get<object>(gm, "mainTrack") != null, 5000));
 		EngineLoop.run(1);
 		Launcher.tap("screen");
 		tapAlong(gm, () => gm.canvasManager.getPoint() >= 8);

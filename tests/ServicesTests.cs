@@ -60,6 +60,18 @@ public class ServicesTests : GameTest, IDisposable
 	}
 
 	[Fact]
+	public void aFirstStartSetsTheInstallSource()
+	{
+		lock (FirebaseAnalytics.userProperties) FirebaseAnalytics.userProperties.Clear();
+		start();
+		Assert.Equal("Organic", userProperty("Source"));
+		lock (FirebaseAnalytics.userProperties) FirebaseAnalytics.userProperties.Clear();
+		EngineLoop.reset();
+		start();
+		Assert.Null(userProperty("Source"));
+	}
+
+	[Fact]
 	public void conversionDataSetsSourceAndCampaignOnFirstLaunch()
 	{
 		RubyAnalytics.init();
@@ -93,7 +105,7 @@ public class ServicesTests : GameTest, IDisposable
 		Assert.True(count("IronSource: load banner") > 0);
 		Launcher.tap("Shop");
 		EngineLoop.run(0.5f);
-		Assert.Contains("[Canvas/ShopPanel/Content/Ball2] In use", Launcher.look());
+		Assert.Contains("[Canvas/Songbook/ShopPanel/Content/Ball2] In use", Launcher.look());
 	}
 
 	[Fact]

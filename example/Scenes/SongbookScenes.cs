@@ -32,7 +32,10 @@ public static class SongbookScenes
 		GameObject ads = Build.go("AdsService");
 		ads.AddComponent<AdsService>();
 		ads.AddComponent<IronSourceAdsManager>();
-		Build.go("GameSystem").AddComponent<GameSystem>();
+		GameObject system = Build.go("GameSystem");
+		// AppsFlyer's conversion data comes to this object by name; it lives across scenes with GameSystem.
+		Build.go("RubyAnalytics", system.transform).AddComponent<RubyAnalytics>();
+		system.AddComponent<GameSystem>();
 	}
 
 	static void buildSongbook()
@@ -51,8 +54,8 @@ public static class SongbookScenes
 		Build.button(endless.transform, "Play", endless.onClickButtonPlay, "Play");
 		songbook.songHolderEndless = endless;
 
-		AfterRoundScenes.addShop(canvas);
-		AfterRoundScenes.addChallengeButton(canvas);
+		AfterRoundScenes.addShop(songbook.transform);
+		AfterRoundScenes.addChallengeButton(songbook.transform);
 		Build.text(canvas, "PluginVersionText");
 		Build.go("PluginVersion").AddComponent<GetPluginVersionScript>();
 	}

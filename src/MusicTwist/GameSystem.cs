@@ -1,3 +1,4 @@
+using Facebook.Unity;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -30,6 +31,7 @@ namespace MusicTwist
 			DontDestroyOnLoad(gameObject);
 
 			RemoteConfig.getInstance().init(() => remoteConfigFetched = true);
+			FB.Init();
 			RubyAnalytics.init();
 			ThemeHelper.initTheme();
 			IAPManager.loadProductsFromLocal();

@@ -1,4 +1,4 @@
-// Stand-in for the Facebook SDK (Facebook.Unity.FB): never initialised here; prints what it is given.
+// Stand-in for the Facebook SDK (Facebook.Unity.FB): initialised by Init; prints what it is given.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -7,7 +7,12 @@ namespace Facebook.Unity
 {
 	public static class FB
 	{
-		public static bool IsInitialized { get { return false; } }
+		public static bool IsInitialized { get; private set; }
+
+		public static void Init()
+		{
+			IsInitialized = true;
+		}
 
 		public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null)
 		{

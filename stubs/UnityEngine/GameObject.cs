@@ -62,6 +62,14 @@ namespace UnityEngine
 
 		public T AddComponent<T>() where T : Component => (T)addComponent(typeof(T));
 
+		/// <summary>Calls the method on each of the object's behaviours that has it.</summary>
+		public void SendMessage(string methodName, object value)
+		{
+			foreach (Component c in components.ToArray()) {
+				if (c is Behaviour b) EngineLoop.send(b, methodName, value);
+			}
+		}
+
 		internal Component addComponent(Type type)
 		{
 			foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true)) {

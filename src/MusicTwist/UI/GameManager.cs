@@ -1348,6 +1348,9 @@ namespace MusicTwist.UI
 			Application.targetFrameRate = 60;
 			GC.Collect ();
 			yield return null;
+			// The endless song is read on a thread (genNewEndlessSong); its first track is laid out below.
+			while (mainTrack == null)
+				yield return null;
 
 			firstPlatform = GameObject.Find("CubeStart").transform;
 
