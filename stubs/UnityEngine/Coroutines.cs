@@ -22,7 +22,6 @@ namespace UnityEngine
 	public class AsyncOperation : YieldInstruction
 	{
 		public bool isDone { get; internal set; }
-		public float progress => isDone ? 1f : 0f;
 	}
 
 	/// <summary>A running routine: a stack of IEnumerators (nested routines run inside their caller).</summary>

@@ -105,9 +105,6 @@ namespace UnityEngine
 			PlayerPrefs.Save();
 		}
 
-		/// <summary>The app goes to the background (true) or comes back (false): OnApplicationPause.</summary>
-		public static void pause(bool paused) => sendAll("OnApplicationPause", paused);
-
 		/// <summary>The live objects of the loaded scenes, in hierarchy order.</summary>
 		public static List<GameObject> sceneObjects()
 		{
@@ -260,7 +257,6 @@ namespace UnityEngine
 		internal static float dt;
 
 		public static float deltaTime => dt;
-		public static float unscaledDeltaTime => dt;
 		public static float time => (float)now;
 		public static float realtimeSinceStartup => (float)now;
 		internal static int frameCount;

@@ -16,8 +16,6 @@ namespace UnityEngine
 
 		public string tag = "Untagged";
 
-		public GameObject() : this("New Game Object") { }
-
 		public GameObject(string name) : this(name, Scenes.current()) { }
 
 		internal GameObject(string name, LoadedScene scene)
@@ -47,11 +45,6 @@ namespace UnityEngine
 		public bool activeSelf => activeFlag;
 
 		public bool activeInHierarchy => activeFlag && (transform.parentT is null || transform.parentT.go.activeInHierarchy);
-
-		public bool active {
-			get { return activeInHierarchy; }
-			set { SetActive(value); }
-		}
 
 		public void SetActive(bool value)
 		{

@@ -94,7 +94,6 @@ namespace UnityEngine
 		public Transform transform => go?.transform;
 
 		public T GetComponent<T>() => go.GetComponent<T>();
-		public T[] GetComponents<T>() => go.GetComponents<T>();
 		public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
 		public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
 	}

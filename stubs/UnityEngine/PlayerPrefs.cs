@@ -65,27 +65,11 @@ namespace UnityEngine
 			}
 		}
 
-		public static void SetFloat(string key, float value)
-		{
-			lock (gate) {
-				remove(prefs, key);
-				store.floats[key] = value;
-			}
-		}
-
 		public static void SetString(string key, string value)
 		{
 			lock (gate) {
 				remove(prefs, key);
 				store.strings[key] = value;
-			}
-		}
-
-		public static bool HasKey(string key)
-		{
-			lock (gate) {
-				Store s = prefs;
-				return s.ints.ContainsKey(key) || s.floats.ContainsKey(key) || s.strings.ContainsKey(key);
 			}
 		}
 

@@ -11,8 +11,6 @@ namespace UnityEngine
 	{
 		internal byte[] data = new byte[0];
 
-		public byte[] bytes => data;
-
 		public string text {
 			get {
 				using (StreamReader reader = new StreamReader(new MemoryStream(data), Encoding.UTF8)) return reader.ReadToEnd();

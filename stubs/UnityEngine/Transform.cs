@@ -102,8 +102,6 @@ namespace UnityEngine
 			if (p is not null) p.children.Add(this);
 		}
 
-		public int childCount => children.Count;
-
 		public Transform GetChild(int index) => children[index];
 
 		/// <summary>A direct child by name, or a path of names separated by '/'.</summary>

@@ -80,12 +80,6 @@ namespace UnityEngine
 
 		public byte[] bytes => done ? data ?? new byte[0] : new byte[0];
 
-		public string text {
-			get {
-				using (StreamReader reader = new StreamReader(new MemoryStream(bytes), Encoding.UTF8)) return reader.ReadToEnd();
-			}
-		}
-
 		/// <summary>Null when the fetch went well.</summary>
 		public string error => done ? failure : null;
 
