@@ -24,11 +24,11 @@ namespace UnityEngine
 		public bool isDone { get; internal set; }
 	}
 
-	/// <summary>A running routine: a stack of IEnumerators (nested routines run inside their caller).</summary>
+	/// <summary>A running routine.</summary>
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour owner;
-		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+		internal IEnumerator routine;
 		internal bool done;
 		internal int resumeFrame;
 		internal Func<bool> ready;
@@ -44,8 +44,7 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
 				return null;
 			}
-			Coroutine c = new Coroutine { owner = owner };
-			c.stack.Push(routine);
+			Coroutine c = new Coroutine { owner = owner, routine = routine };
 			running.Add(c);
 			advance(c);
 			return c;
@@ -54,31 +53,21 @@ namespace UnityEngine
 		/// <summary>Runs the routine up to its next yield and notes what it waits for.</summary>
 		static void advance(Coroutine c)
 		{
-			while (!c.done) {
-				IEnumerator top = c.stack.Peek();
-				bool more;
-				try {
-					more = top.MoveNext();
-				} catch (Exception e) {
-					Debug.LogError(e.ToString());
-					c.done = true;
-					return;
-				}
-				if (c.done) return;
-				if (!more) {
-					c.stack.Pop();
-					if (c.stack.Count == 0) c.done = true;
-					continue;
-				}
-				object y = top.Current;
-				if (y is IEnumerator nested) {
-					c.stack.Push(nested);
-					continue;
-				}
-				c.resumeFrame = Time.frameCount + 1;
-				c.ready = waitFor(y);
+			bool more;
+			try {
+				more = c.routine.MoveNext();
+			} catch (Exception e) {
+				Debug.LogError(e.ToString());
+				c.done = true;
 				return;
 			}
+			if (c.done) return;
+			if (!more) {
+				c.done = true;
+				return;
+			}
+			c.resumeFrame = Time.frameCount + 1;
+			c.ready = waitFor(c.routine.Current);
 		}
 
 		static Func<bool> waitFor(object y)
@@ -89,10 +78,6 @@ namespace UnityEngine
 				return () => Time.now >= until - 1e-6;
 			case AsyncOperation op:
 				return () => op.isDone;
-			case Coroutine other:
-				return () => other.done;
-			case WWW www:
-				return () => www.isDone;
 			default:
 				return null;
 			}
