@@ -5,10 +5,10 @@ namespace DG.Tweening
 {
 	public static class DOTween
 	{
-		/// <summary>Kills the tweens with this id or target; complete=true first jumps them to the end and calls onComplete.</summary>
+		/// <summary>Kills the tweens with this id or target; the game never asks to complete them.</summary>
 		public static int Kill(object targetOrId, bool complete = false)
 		{
-			return TweenEngine.kill(targetOrId, complete);
+			return TweenEngine.kill(targetOrId);
 		}
 	}
 

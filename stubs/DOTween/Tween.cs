@@ -58,17 +58,6 @@ namespace DG.Tweening
 			if (p >= 1f) finish();
 		}
 
-		/// <summary>Jumps to the end and calls onComplete (DOTween's Complete).</summary>
-		internal void complete()
-		{
-			if (targetGone())
-			{
-				active = false;
-				return;
-			}
-			if (run(() => { if (!started) { started = true; startup(); } apply(1f); })) finish();
-		}
-
 		void finish()
 		{
 			active = false;

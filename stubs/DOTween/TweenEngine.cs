@@ -34,16 +34,12 @@ namespace DG.Tweening
 			}
 		}
 
-		internal static int kill(object targetOrId, bool complete)
+		internal static int kill(object targetOrId)
 		{
 			if (targetOrId == null) return 0;
 			List<Tween> hit;
 			lock (gate) hit = tweens.FindAll(t => t.active && (Equals(t.id, targetOrId) || ReferenceEquals(t.target, targetOrId)));
-			foreach (Tween tween in hit)
-			{
-				if (complete) tween.complete();
-				else tween.active = false;
-			}
+			foreach (Tween tween in hit) tween.active = false;
 			return hit.Count;
 		}
 	}

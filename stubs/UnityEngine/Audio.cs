@@ -3,15 +3,12 @@ using System.Globalization;
 
 namespace UnityEngine
 {
-	/// <summary>A sound; length in seconds, 0 when not known.</summary>
-	public class AudioClip : Object
-	{
-		public float length { get; internal set; }
-	}
+	/// <summary>A sound.</summary>
+	public class AudioClip : Object { }
 
 	/// <summary>
 	/// No sound device here: a source keeps the play position (time advances by deltaTime * pitch while
-	/// playing, up to the clip's length when known) and logs what it is told.
+	/// playing) and logs what it is told.
 	/// </summary>
 	public class AudioSource : Behaviour
 	{
@@ -102,14 +99,7 @@ namespace UnityEngine
 		internal static void tickAll(float deltaTime)
 		{
 			foreach (Behaviour b in EngineLoop.behaviours) {
-				if (b is not AudioSource s || !s.playing) continue;
-				s.position += deltaTime * s.sourcePitch;
-				if (s.audioClip != null && s.audioClip.length > 0 && s.position >= s.audioClip.length) {
-					s.position = s.audioClip.length;
-					s.say("end");
-					s.playing = false;
-					s.position = 0;
-				}
+				if (b is AudioSource s && s.playing) s.position += deltaTime * s.sourcePitch;
 			}
 		}
 	}

@@ -165,17 +165,8 @@ namespace UnityEngine
 
 		public static GameObject Find(string name)
 		{
-			string first = name.TrimStart('/');
-			string rest = null;
-			int slash = first.IndexOf('/');
-			if (slash >= 0) {
-				rest = first.Substring(slash + 1);
-				first = first.Substring(0, slash);
-			}
 			foreach (GameObject g in EngineLoop.objects) {
-				if (g.destroyed || !g.inLoadedScene || g.name != first) continue;
-				GameObject found = rest == null ? g : g.transform.Find(rest)?.go;
-				if (found is not null && found.activeInHierarchy) return found;
+				if (!g.destroyed && g.name == name && g.inLoadedScene && g.activeInHierarchy) return g;
 			}
 			return null;
 		}

@@ -104,22 +104,13 @@ namespace UnityEngine
 
 		public Transform GetChild(int index) => children[index];
 
-		/// <summary>A direct child by name, or a path of names separated by '/'.</summary>
+		/// <summary>A direct child by name.</summary>
 		public Transform Find(string n)
 		{
-			Transform t = this;
-			foreach (string part in n.Split('/')) {
-				Transform next = null;
-				foreach (Transform child in t.children) {
-					if (child.name == part) {
-						next = child;
-						break;
-					}
-				}
-				if (next is null) return null;
-				t = next;
+			foreach (Transform child in children) {
+				if (child.name == n) return child;
 			}
-			return t;
+			return null;
 		}
 
 		public void SetAsLastSibling()

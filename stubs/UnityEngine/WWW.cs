@@ -2,7 +2,6 @@
 using System;
 using System.IO;
 using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 using System.Web;
 
@@ -83,26 +82,11 @@ namespace UnityEngine
 		/// <summary>Null when the fetch went well.</summary>
 		public string error => done ? failure : null;
 
-		/// <summary>The bytes as a clip; its length comes from a WAV header, else 0 (unknown).</summary>
+		/// <summary>The bytes as a clip named after the file.</summary>
 		public AudioClip GetAudioClip()
 		{
 			string file = Path.GetFileNameWithoutExtension(new Uri(address, UriKind.RelativeOrAbsolute).IsAbsoluteUri ? new Uri(address).AbsolutePath : address);
-			return new AudioClip { name = file, length = wavSeconds(bytes) };
-		}
-
-		static float wavSeconds(byte[] b)
-		{
-			if (b.Length < 12 || Encoding.ASCII.GetString(b, 0, 4) != "RIFF" || Encoding.ASCII.GetString(b, 8, 4) != "WAVE") return 0;
-			int byteRate = 0;
-			for (int i = 12; i + 8 <= b.Length;) {
-				string id = Encoding.ASCII.GetString(b, i, 4);
-				int size = BitConverter.ToInt32(b, i + 4);
-				if (size < 0) return 0;
-				if (id == "fmt " && i + 20 <= b.Length) byteRate = BitConverter.ToInt32(b, i + 16);
-				if (id == "data") return byteRate > 0 ? (float)size / byteRate : 0;
-				i += 8 + size + (size & 1);
-			}
-			return 0;
+			return new AudioClip { name = file };
 		}
 
 		/// <summary>Form-encodes s (spaces as '+').</summary>
