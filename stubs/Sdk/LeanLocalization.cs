@@ -1,4 +1,4 @@
-// Stand-in for Lean Localization (Lean.Localization.LeanLocalization): phrases from Resources/Localization/English, lines "key=text", '#' comments.
+// Stand-in for Lean Localization (Lean.Localization.LeanLocalization): phrases from Resources/Localization/English, lines "key=text".
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -28,7 +28,7 @@ namespace Lean.Localization
 			{
 				string line = raw.TrimEnd('\r');
 				int eq = line.IndexOf('=');
-				if (line.TrimStart().StartsWith("#") || eq <= 0) continue;
+				if (eq <= 0) continue;
 				found[line.Substring(0, eq).Trim()] = line.Substring(eq + 1);
 			}
 			return found;

@@ -15,8 +15,6 @@ namespace UnityEngine
 		[SerializeField]
 		AudioClip audioClip;
 		[SerializeField]
-		bool playWhenEnabled = true;
-		[SerializeField]
 		float sourceVolume = 1, sourcePitch = 1;
 		float position;
 		bool playing, paused;
@@ -26,10 +24,7 @@ namespace UnityEngine
 			set { audioClip = value; }
 		}
 
-		public bool playOnAwake {
-			get { return playWhenEnabled; }
-			set { playWhenEnabled = value; }
-		}
+		public bool playOnAwake { get; set; }
 
 		public float volume {
 			get { return sourceVolume; }
@@ -87,11 +82,6 @@ namespace UnityEngine
 			paused = false;
 			playing = true;
 			say("unpause");
-		}
-
-		void OnEnable()
-		{
-			if (playWhenEnabled && audioClip != null) Play();
 		}
 
 		void OnDisable() => Stop();

@@ -101,7 +101,6 @@ namespace UnityEngine
 
 		public static void quit()
 		{
-			sendAll("OnApplicationQuit");
 			PlayerPrefs.Save();
 		}
 
@@ -119,13 +118,6 @@ namespace UnityEngine
 		{
 			list.Add(g);
 			foreach (Transform child in g.transform.children) addTree(child.go, list);
-		}
-
-		static void sendAll(string message, params object[] args)
-		{
-			foreach (Behaviour b in behaviours.ToArray()) {
-				if (b.live) send(b, message, args);
-			}
 		}
 
 		static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();

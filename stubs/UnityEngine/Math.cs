@@ -122,17 +122,10 @@ namespace UnityEngine
 		public override string ToString() => string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
 	}
 
-	/// <summary>An axis-aligned box.</summary>
+	/// <summary>An axis-aligned box; only its size is kept.</summary>
 	public struct Bounds
 	{
-		public Vector3 center { get; set; }
 		public Vector3 size { get; set; }
-
-		public Bounds(Vector3 center, Vector3 size)
-		{
-			this.center = center;
-			this.size = size;
-		}
 	}
 
 	public static class Mathf

@@ -18,64 +18,31 @@ namespace UnityEngine
 		}
 	}
 
+	/// <summary>Nothing is drawn, so a colour set goes nowhere.</summary>
 	public class Material : Object
 	{
-		readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-
-		public void SetColor(string name, Color value) => colors[name] = value;
+		public void SetColor(string name, Color value) { }
 	}
 
-	/// <summary>No particles are drawn; the settings the game changes are kept.</summary>
+	/// <summary>No particles are drawn; the settings the game changes go nowhere.</summary>
 	public class ParticleSystem : Component
 	{
-		[SerializeField]
-		MinMaxCurve rate = 10;
-		[SerializeField]
-		float speed = 1;
-
-		public EmissionModule emission => new EmissionModule(this);
-		public MainModule main => new MainModule(this);
+		public EmissionModule emission => new EmissionModule();
+		public MainModule main => new MainModule();
 
 		public struct EmissionModule
 		{
-			readonly ParticleSystem system;
-
-			internal EmissionModule(ParticleSystem system)
-			{
-				this.system = system;
-			}
-
-			public MinMaxCurve rateOverTime {
-				get { return system.rate; }
-				set { system.rate = value; }
-			}
+			public MinMaxCurve rateOverTime { get; set; }
 		}
 
 		public struct MainModule
 		{
-			readonly ParticleSystem system;
-
-			internal MainModule(ParticleSystem system)
-			{
-				this.system = system;
-			}
-
-			public float simulationSpeed {
-				get { return system.speed; }
-				set { system.speed = value; }
-			}
+			public float simulationSpeed { get; set; }
 		}
 
 		public struct MinMaxCurve
 		{
-			public float constant;
-
-			public MinMaxCurve(float constant)
-			{
-				this.constant = constant;
-			}
-
-			public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
+			public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve();
 		}
 	}
 

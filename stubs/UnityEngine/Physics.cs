@@ -5,24 +5,8 @@ using N = System.Numerics;
 
 namespace UnityEngine
 {
-	/// <summary>A box in the object's local space (center, size), turned and scaled with it.</summary>
-	public class BoxCollider : Component
-	{
-		[SerializeField]
-		Vector3 boxCenter = Vector3.zero;
-		[SerializeField]
-		Vector3 boxSize = Vector3.one;
-
-		public Vector3 center {
-			get { return boxCenter; }
-			set { boxCenter = value; }
-		}
-
-		public Vector3 size {
-			get { return boxSize; }
-			set { boxSize = value; }
-		}
-	}
+	/// <summary>A unit cube around the object's origin, turned and scaled with it.</summary>
+	public class BoxCollider : Component { }
 
 	/// <summary>Draws a unit cube; bounds is its world box.</summary>
 	public class Renderer : Component
@@ -37,7 +21,7 @@ namespace UnityEngine
 					min = N.Vector3.Min(min, p);
 					max = N.Vector3.Max(max, p);
 				}
-				return new Bounds(Vector3.of((min + max) / 2), Vector3.of(max - min));
+				return new Bounds { size = Vector3.of(max - min) };
 			}
 		}
 	}
@@ -46,7 +30,6 @@ namespace UnityEngine
 	{
 		public Transform transform { get; internal set; }
 		public float distance { get; internal set; }
-		public Vector3 point { get; internal set; }
 	}
 
 	public static class Physics
@@ -68,9 +51,9 @@ namespace UnityEngine
 				if (g.destroyed || !g.inLoadedScene || !g.activeInHierarchy) continue;
 				foreach (Component c in g.components) {
 					if (c is not BoxCollider box || !N.Matrix4x4.Invert(g.transform.worldMatrix, out N.Matrix4x4 inverse)) continue;
-					float t = enter(N.Vector3.Transform(o, inverse), N.Vector3.TransformNormal(d, inverse), box.center.n - box.size.n / 2, box.center.n + box.size.n / 2);
+					float t = enter(N.Vector3.Transform(o, inverse), N.Vector3.TransformNormal(d, inverse), new N.Vector3(-0.5f), new N.Vector3(0.5f));
 					if (t >= 0 && t <= maxDistance) {
-						hits.Add(new RaycastHit { transform = g.transform, distance = t, point = Vector3.of(o + d * t) });
+						hits.Add(new RaycastHit { transform = g.transform, distance = t });
 					}
 				}
 			}

@@ -17,17 +17,15 @@ namespace UnityEngine
 
 		static readonly object gate = new object();
 		static Store store;
-		static string storeFile;
 
 		static string file => Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
 
-		/// <summary>The store of the current data folder (read again when the setting points elsewhere).</summary>
+		/// <summary>The store of the data folder, read once.</summary>
 		static Store prefs {
 			get {
-				string f = file;
-				if (store == null || storeFile != f) {
+				if (store == null) {
+					string f = file;
 					store = File.Exists(f) ? JsonConvert.DeserializeObject<Store>(File.ReadAllText(f)) ?? new Store() : new Store();
-					storeFile = f;
 				}
 				return store;
 			}
@@ -80,18 +78,14 @@ namespace UnityEngine
 
 		public static void DeleteAll()
 		{
-			lock (gate) {
-				store = new Store();
-				storeFile = file;
-			}
+			lock (gate) store = new Store();
 		}
 
 		public static void Save()
 		{
 			lock (gate) {
 				string text = JsonConvert.SerializeObject(prefs, Formatting.Indented);
-				Directory.CreateDirectory(Path.GetDirectoryName(storeFile));
-				File.WriteAllText(storeFile, text);
+				File.WriteAllText(file, text);
 			}
 		}
 	}
