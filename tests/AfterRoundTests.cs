@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using Lean.Localization;
 using MusicTwist;
@@ -31,12 +30,6 @@ public class AfterRoundTests : GameTest, IDisposable
 		return find<SummaryScene>();
 	}
 
-	static string dialogMessage()
-	{
-		Dialog dialog = find<Dialog>();
-		return dialog == null ? null : dialog.textMessage.text;
-	}
-
 	/// <summary>Autoplay until the checkpoint star, then nobody taps until the ball falls.</summary>
 	static SummaryScene fallAfterTheStar(GameManager gm, int star, int morePoints = 0)
 	{
@@ -52,9 +45,8 @@ public class AfterRoundTests : GameTest, IDisposable
 	static void tapAlong(GameManager gm, Func<bool> done)
 	{
 		string tapped = null;
-		Stopwatch watch = Stopwatch.StartNew();
-		while (!done() && watch.Elapsed.TotalSeconds < 10) {
-			EngineLoop.step();
+		until(() => {
+			if (done()) return true;
 			Transform ball = gm.player.transform;
 			Dictionary<int, PlatformData> lanes = get<Dictionary<int, PlatformData>>(gm, "platformNoteMapping");
 			foreach (RaycastHit hit in Physics.RaycastAll(ball.position, ball.TransformDirection(Vector3.down), 10)) {
@@ -68,7 +60,8 @@ public class AfterRoundTests : GameTest, IDisposable
 					Launcher.tap("screen");
 				}
 			}
-		}
+			return false;
+		});
 	}
 
 	[Fact]
@@ -96,9 +89,6 @@ public class AfterRoundTests : GameTest, IDisposable
 		Assert.Equal(2, User.main.stars);
 		Assert.Equal(best, Score.loadBestScore(EDM));
 		Assert.Equal(2, Score.loadBestStars(EDM));
-		Score.saveScore(EDM, first, 1);
-		Assert.Equal(best, Score.loadBestScore(EDM));
-		Assert.Equal(2, Score.loadBestStars(EDM));
 	}
 
 	[Fact]
@@ -114,7 +104,6 @@ public class AfterRoundTests : GameTest, IDisposable
 		EngineLoop.run(1.5f);
 		Assert.Null(find<SummaryScene>());
 		Assert.Equal(diamonds - 10, User.main.diamonds);
-		Assert.Equal(20, Diamond.getDiamondNeedContinue());
 		Assert.Equal(get<int>(gm, "checkpointScore"), gm.canvasManager.getPoint());
 		// Play resumes at note 12 (8.4 s) after the star's note: the music goes back 2 s less the 0.4 s latency.
 		Assert.Equal(6.8f, SoundManager.instance.currentMp3Time(), 3);

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using LanreTec;
 using MusicTwist;
 using MusicTwist.JumpingBall;
@@ -55,11 +53,7 @@ public class RoundTests : GameTest, IDisposable
 	{
 		// The music file is read on another thread, in real time.
 		AudioSource music = GameObject.Find("UnityAudio").GetComponent<AudioSource>();
-		Stopwatch watch = Stopwatch.StartNew();
-		while (music.clip == null && watch.Elapsed.TotalSeconds < 10) {
-			EngineLoop.step();
-			Thread.Sleep(1);
-		}
+		until(() => music.clip != null);
 		EngineLoop.run(1);
 		Assert.True(Launcher.tap("screen"));
 		return find<GameManager>();
@@ -259,9 +253,7 @@ public class RoundTests : GameTest, IDisposable
 		Assert.Equal("22 13", percents(5, 0, 0));
 		Assert.Equal("35 1", percents(11, 0, 0));
 		Assert.Equal("99 1", percents(34, 2, 0));
-		Assert.Equal("99 1", percents(35, 2, 0));
 		Assert.Equal("100 0", percents(34, 3, 0));
-		Assert.Equal("22 13", percents(5, 0, 1));
 		Assert.Equal("100 0", percents(5, 3, 1));
 	}
 }

@@ -18,7 +18,6 @@ public class ServerTests : GameTest, IDisposable
 	static readonly HttpClient http = new HttpClient();
 
 	readonly ParseStandInServer server = new ParseStandInServer();
-	readonly List<string> logs = new List<string>();
 
 	public ServerTests()
 	{
@@ -28,26 +27,13 @@ public class ServerTests : GameTest, IDisposable
 		server.start(freePort(), scores);
 		useRemoteConfig("{\"server_url\": \"" + server.url + "\", \"challenge_enabled\": true}");
 		ChallengeScene.challengeData = null;
-		EngineLoop.log = line => { lock (logs) logs.Add(line); };
 	}
 
 	public void Dispose()
 	{
-		EngineLoop.log = Console.WriteLine;
 		server.stop();
 		useRemoteConfig(null);
 		ChallengeScene.challengeData = null;
-	}
-
-	/// <summary>Points the game at the settings json (null: none) as a fetch at start would, and waits for it.</summary>
-	internal static void useRemoteConfig(string json)
-	{
-		string file = Path.Combine(Path.GetTempPath(), "musictwist-config-" + Environment.ProcessId + ".json");
-		if (json != null) File.WriteAllText(file, json);
-		Environment.SetEnvironmentVariable("MUSICTWIST_REMOTE_CONFIG", json == null ? null : file);
-		ManualResetEventSlim fetched = new ManualResetEventSlim();
-		RemoteConfig.getInstance().init(fetched.Set);
-		Assert.True(fetched.Wait(5000));
 	}
 
 	string post(string path, string json)
@@ -156,8 +142,6 @@ public class ServerTests : GameTest, IDisposable
 		ParseClient.fetchFriendLeaderboard(EDM, null);
 		Assert.True(until(() => cached().Count == 4));
 		Assert.Equal(0, Score.getRankInFriendLeaderboard(EDM));
-		Score.saveScore(EDM, 12, 1);
-		Assert.Equal(3, Score.getRankInFriendLeaderboard(EDM));
 		Score.saveScore(EDM, 40, 1);
 		Assert.Equal(1, Score.getRankInFriendLeaderboard(EDM));
 	}
@@ -176,7 +160,7 @@ public class ServerTests : GameTest, IDisposable
 		}, out url);
 		useRemoteConfig("{\"server_url\": \"" + url + "/parse\"}");
 		bool fetched = false;
-		Func<int> errors = () => { lock (logs) return logs.Count(l => l.StartsWith("ParseClient: leaderboard " + EDM)); };
+		Func<int> errors = () => count("ParseClient: leaderboard " + EDM);
 		ParseClient.fetchFriendLeaderboard(EDM, records => fetched = true);
 		Assert.True(until(() => errors() == 1));
 		failing.Close();

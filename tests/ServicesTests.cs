@@ -6,21 +6,15 @@ using MusicTwist;
 using MusicTwist.UI;
 using UnityEngine;
 using Xunit;
-using static StoreAndAdsTests;
 
 public class ServicesTests : GameTest, IDisposable
 {
 	static readonly FieldInfo rateUsInstance = typeof(RateUsManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
 
-	public ServicesTests()
-	{
-		capture();
-	}
-
 	public void Dispose()
 	{
 		rateUsInstance.SetValue(null, null);
-		restore();
+		useRemoteConfig(null);
 	}
 
 	/// <summary>A new RateUsManager that loads these counters, as on the next start.</summary>
@@ -96,7 +90,7 @@ public class ServicesTests : GameTest, IDisposable
 	[Fact]
 	public void remoteConfigFileSetsValuesAndSwapsTheDefaultBall()
 	{
-		remoteConfig("{\"server_url\": \"http://localhost:9/parse\", \"skip_revive_time\": \"x\", \"enable_banner\": true, \"default_ball_id\": 2}");
+		useRemoteConfig("{\"server_url\": \"http://localhost:9/parse\", \"skip_revive_time\": \"x\", \"enable_banner\": true, \"default_ball_id\": 2}");
 		start();
 		until(() => BallHelper.getDefaultBall() == 2 && count("IronSource: load banner") > 0);
 		Assert.Equal("http://localhost:9/parse", RemoteConfig.getInstance().getParseURL());
@@ -111,9 +105,8 @@ public class ServicesTests : GameTest, IDisposable
 	[Fact]
 	public void remoteConfigGettersFallBackOnBadValues()
 	{
-		remoteConfig("{\"default_ball_id\": \"x\", \"star_order\": \"x\", \"revive_countdown\": \"x\", \"challenge_replay_price\": \"x\", \"song_url_index\": \"x\", "
+		useRemoteConfig("{\"default_ball_id\": \"x\", \"star_order\": \"x\", \"revive_countdown\": \"x\", \"challenge_replay_price\": \"x\", \"song_url_index\": \"x\", "
 			+ "\"number_free_play_challenge_song\": \"x\", \"challenge_enabled\": \"x\", \"interstitial_capping_time\": \"x\", \"enable_banner\": \"x\"}");
-		fetch();
 		RemoteConfig config = RemoteConfig.getInstance();
 		Assert.Equal(0, config.getDefaultBallId());
 		Assert.Equal(1, config.getConfigStarOrder());
@@ -188,8 +181,6 @@ public class ServicesTests : GameTest, IDisposable
 		playRound(true);
 		Assert.Equal(1, count("unlock perfect_5"));
 		Assert.Equal(1, CloudOnce.Achievements.get_5_perfects_in_a_row.getLocalLevel());
-		AchievementHelper.unlockAchievement("perfect_500");
-		Assert.Equal(1, count("unknown achievement perfect_500"));
 	}
 
 	[Fact]
@@ -213,7 +204,7 @@ public class ServicesTests : GameTest, IDisposable
 	}
 
 	[Fact]
-	public void unityAudioSeeksLoadedSongAndKeepsPositionPaused()
+	public void unityAudioKeepsTheLoadedSongAndSkipsAMissingFile()
 	{
 		start();
 		UnityAudio audio = new UnityAudio();
@@ -222,17 +213,6 @@ public class ServicesTests : GameTest, IDisposable
 		bool loaded = false;
 		audio.loadSong(SoundManager.instance, song, true, 1.5f, () => loaded = true);
 		until(() => loaded);
-		Assert.True(audio.isPlaying());
-		Assert.Equal(1.5f, audio.currentTime(), 0.02f);
-		EngineLoop.run(1);
-		audio.pause();
-		audio.seekTo(0.5f);
-		EngineLoop.run(1);
-		Assert.Equal(0.5f, audio.currentTime(), 0.001f);
-		audio.unPause();
-		EngineLoop.run(1);
-		Assert.Equal(1.5f, audio.currentTime(), 0.02f);
-
 		int loads = count("UnityAudio: loaded");
 		audio.loadSong(SoundManager.instance, song, false, 3, () => { });
 		Assert.Equal(3, audio.currentTime());

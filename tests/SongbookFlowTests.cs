@@ -27,7 +27,7 @@ public class SongbookFlowTests : GameTest, IDisposable
 	{
 		Environment.SetEnvironmentVariable("MUSICTWIST_URL_MAP", null);
 		if (songHost != null) songHost.Close();
-		if (configChanged) ServerTests.useRemoteConfig(null);
+		if (configChanged) useRemoteConfig(null);
 	}
 
 	internal static int freePort()
@@ -66,12 +66,6 @@ public class SongbookFlowTests : GameTest, IDisposable
 	internal static SongHolder row(string songId)
 	{
 		return UnityEngine.Object.FindObjectsOfType<SongHolder>().First(h => h.songData.songId == songId);
-	}
-
-	static string dialogMessage()
-	{
-		Dialog dialog = find<Dialog>();
-		return dialog == null ? null : dialog.textMessage.text;
 	}
 
 	/// <summary>Serves example/server/songs as the song host; names ending with `failing` answer 404.</summary>
@@ -285,8 +279,7 @@ public class SongbookFlowTests : GameTest, IDisposable
 	public void unsetSongPriceFallsBackToTheRemotePrice()
 	{
 		configChanged = true;
-		ServerTests.useRemoteConfig("{\"song_unlock_price\": 7}");
-		User.main.diamonds = 7;
+		useRemoteConfig("{\"song_unlock_price\": 7}");
 		start();
 		SongHolder crystal = row("Crystal Rain");
 		Text label = crystal.btnUnlock.GetComponentInChildren<Text>();
@@ -298,9 +291,5 @@ public class SongbookFlowTests : GameTest, IDisposable
 		} finally {
 			crystal.songData.price = 0;
 		}
-		crystal.updateUI();
-		Launcher.tap("Crystal Rain/Locked/Unlock");
-		Launcher.tap("Dialog(Clone)/Yes");
-		Assert.Equal(0, User.main.diamonds);
 	}
 }

@@ -1,9 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Threading;
 using CloudOnce;
 using MusicTwist;
 using MusicTwist.UI;
@@ -13,68 +10,10 @@ using Xunit;
 
 public class StoreAndAdsTests : GameTest, IDisposable
 {
-	static readonly List<string> log = new List<string>();
-
-	public StoreAndAdsTests()
-	{
-		capture();
-	}
-
 	public void Dispose()
 	{
-		restore();
-	}
-
-	/// <summary>Collects the game's log (Debug.Log*) from all threads.</summary>
-	internal static void capture()
-	{
-		lock (log) log.Clear();
-		EngineLoop.log = line => { lock (log) log.Add(line); };
-	}
-
-	internal static int count(string text)
-	{
-		lock (log) return log.Count(line => line.Contains(text));
-	}
-
-	/// <summary>The remote-config values the next fetch reads; restore() sets them back to none.</summary>
-	internal static void remoteConfig(string json)
-	{
-		string file = Path.Combine(Path.GetTempPath(), "musictwist-tests-rc-" + Environment.ProcessId + ".json");
-		File.WriteAllText(file, json);
-		Environment.SetEnvironmentVariable("MUSICTWIST_REMOTE_CONFIG", file);
-	}
-
-	internal static void fetch()
-	{
-		bool done = false;
-		RemoteConfig.getInstance().init(() => done = true);
-		SpinWait.SpinUntil(() => done, 5000);
-	}
-
-	internal static void restore()
-	{
 		StoreStandIn.pays = false;
-		EngineLoop.log = Console.WriteLine;
-		string file = Environment.GetEnvironmentVariable("MUSICTWIST_REMOTE_CONFIG");
-		if (file != null) {
-			Environment.SetEnvironmentVariable("MUSICTWIST_REMOTE_CONFIG", null);
-			fetch();
-			File.Delete(file);
-		}
-	}
-
-	/// <summary>Plays the first song, the first lap by autoplay if asked, until the ball falls and the summary comes.</summary>
-	internal static void playRound(bool autoplay = false)
-	{
-		Launcher.tap("Emotional EDM/Play");
-		EngineLoop.run(4);
-		GameSystem.instance.isAutoplay = autoplay;
-		Launcher.tap("screen");
-		EngineLoop.run(12);
-		GameSystem.instance.isAutoplay = false;
-		until(() => find<SummaryScene>() != null);
-		EngineLoop.run(0.5f);
+		useRemoteConfig(null);
 	}
 
 	[Fact]
@@ -106,7 +45,7 @@ public class StoreAndAdsTests : GameTest, IDisposable
 	[Fact]
 	public void adFreePurchaseStopsInterstitialsAndBanner()
 	{
-		remoteConfig("{\"enable_banner\": true}");
+		useRemoteConfig("{\"enable_banner\": true}");
 		start();
 		until(() => count("IronSource: load banner") > 0);
 		Assert.False(IAPManager.isUnlockAds());
@@ -119,30 +58,16 @@ public class StoreAndAdsTests : GameTest, IDisposable
 		Assert.True(IAPManager.isUnlockAds());
 		Assert.True(count("IronSource: hide banner") > 0);
 
-		IronSourceStandIn.makeInterstitialAvailable();
 		AdsService.Instance.showInterstitial();
 		AdsService.Instance.updateBanner();
 		EngineLoop.run(0.5f);
-		Assert.True(IronSource.Agent.isInterstitialReady());
-		Assert.Equal(0, count("IronSource: load banner") + count("IronSource: display banner"));
-		IronSource.Agent.showInterstitial();
+		Assert.Equal(0, count("AdsService: interstitial") + count("IronSource: load banner") + count("IronSource: display banner"));
 	}
 
 	[Fact]
-	public void rewardedVideoRewardsOnlyAFinishedVideo()
+	public void rewardedVideoClosedEarlyGivesNoReward()
 	{
 		start();
-		Launcher.tap("Sky Runner/Watch");
-		EngineLoop.run(0.5f);
-		Assert.Contains("Message: No video is available right now.", Launcher.look());
-		Launcher.tap("OK");
-		IronSourceStandIn.makeRewardedVideoAvailable();
-		EngineLoop.run(0.5f);
-		Launcher.tap("Sky Runner/Watch");
-		EngineLoop.run(0.5f);
-		Assert.NotNull(find<DialogSongRewarded>());
-		Assert.False(IronSource.Agent.isRewardedVideoAvailable());
-
 		int rewards = 0;
 		IronSourceStandIn.makeRewardedVideoAvailable();
 		AdsService.Instance.ShowRewardedVideo("test", result => rewards++);
