@@ -30,9 +30,6 @@ public class AdsService : SingletonMono<AdsService>
 		get {
 			if (ironSourceAdsManager == null) {
 				ironSourceAdsManager = GetComponent<IronSourceAdsManager>();
-				if (ironSourceAdsManager == null) {
-					ironSourceAdsManager = gameObject.AddComponent<IronSourceAdsManager>();
-				}
 			}
 			return ironSourceAdsManager;
 		}

@@ -27,21 +27,10 @@ public class IAPProduct
 	}
 
 	/// <summary>
-	/// Reads a JSON array of products; never null (empty on bad data).
+	/// Reads a JSON array of products.
 	/// </summary>
 	public static List<IAPProduct> parse(string json)
 	{
-		List<IAPProduct> list = new List<IAPProduct>();
-		try {
-			IAPProduct[] items = JsonReader.Deserialize<IAPProduct[]>(json);
-			if (items != null) {
-				foreach (IAPProduct item in items) {
-					if (item != null && !string.IsNullOrEmpty(item.productId)) list.Add(item);
-				}
-			}
-		} catch (System.Exception e) {
-			MusicTwist.Utils.Log("IAPProduct", "parse error: " + e.Message);
-		}
-		return list;
+		return new List<IAPProduct>(JsonReader.Deserialize<IAPProduct[]>(json));
 	}
 }

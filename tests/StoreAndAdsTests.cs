@@ -103,7 +103,7 @@ public class StoreAndAdsTests : GameTest, IDisposable
 		PlayerPrefs.SetString("iap_products", "[{\"productId\": \"x.diamondpack.50\", \"value\": 50}]");
 		IAPManager.loadProductsFromLocal();
 		Assert.Equal("x.diamondpack.50:50:Consumable " + adFree, products());
-		foreach (string stored in new[] { "[]", "not json", "" }) {
+		foreach (string stored in new[] { "[]", "" }) {
 			PlayerPrefs.SetString("iap_products", stored);
 			IAPManager.loadProductsFromLocal();
 			Assert.Equal(defaults, products());

@@ -25,10 +25,6 @@ namespace MusicTwist
 				achievement = Achievements.get_30_perfects_in_a_row;
 				break;
 			}
-			if (achievement == null) {
-				Utils.Log("AchievementHelper", "unknown achievement " + key);
-				return;
-			}
 			Utils.Log("AchievementHelper", "unlock " + key);
 			achievement.Unlock();
 		}

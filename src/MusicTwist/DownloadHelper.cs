@@ -27,13 +27,8 @@ namespace MusicTwist
 			}
 			bool success = string.IsNullOrEmpty(www.error) && www.bytes != null && www.bytes.Length > 0;
 			if (success) {
-				try {
-					Utils.ensureFolderExists(Path.GetDirectoryName(savePath));
-					File.WriteAllBytes(savePath, www.bytes);
-				} catch (Exception e) {
-					Utils.Log("DownloadHelper", "save failed: " + e.Message);
-					success = false;
-				}
+				Utils.ensureFolderExists(Path.GetDirectoryName(savePath));
+				File.WriteAllBytes(savePath, www.bytes);
 			} else {
 				Utils.Log("DownloadHelper", "download failed: " + url + " " + www.error);
 			}

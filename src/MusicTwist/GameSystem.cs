@@ -41,11 +41,10 @@ namespace MusicTwist
 		}
 
 		/// <summary>
-		/// After Awake so that a SoundManager of the same scene is awake and is the one used.
+		/// Opens the songbook once the start scene's services are awake.
 		/// </summary>
 		void Start()
 		{
-			SoundManager sound = SoundManager.instance;
 			SceneManager.LoadSceneAsync("TwistTheBall-PlatformJumper/Scene/Songbook");
 		}
 

@@ -40,22 +40,13 @@ namespace MusicTwist
         {
             Response response = new Response();
             string url = RemoteConfig.getInstance().getParseURL() + path;
-            if (GameSystem.instance == null) {
-                Log("no GameSystem to run " + url);
-                return response;
-            }
             GameSystem.instance.StartCoroutine(post(url, JsonWriter.Serialize(body), response));
             return response;
         }
 
         static IEnumerator post(string url, string json, Response response)
         {
-            Task<HttpResponseMessage> sending;
-            try {
-                sending = http.PostAsync(url, new StringContent(json, Encoding.UTF8, "application/json"));
-            } catch (Exception e) {
-                sending = Task.FromException<HttpResponseMessage>(e);
-            }
+            Task<HttpResponseMessage> sending = http.PostAsync(url, new StringContent(json, Encoding.UTF8, "application/json"));
             do { yield return null; } while (!sending.IsCompleted);
             if (!sending.IsCompletedSuccessfully) {
                 Exception e = sending.Exception != null ? sending.Exception.GetBaseException() : new TimeoutException();

@@ -21,15 +21,5 @@ namespace MusicTwist
 			get { return PlayerPrefs.GetInt(PREFS_DIAMONDS, 0); }
 			set { PlayerPrefs.SetInt(PREFS_DIAMONDS, value); PlayerPrefs.Save(); }
 		}
-
-		public static bool isSignedIn()
-		{
-			return false;
-		}
-
-		public void onSignOut()
-		{
-			Utils.Log("User", "signed out");
-		}
 	}
 }

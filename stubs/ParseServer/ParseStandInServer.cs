@@ -90,7 +90,7 @@ public class ParseStandInServer
 				List<JObject> records = scores[songFile];
 				JObject mine = records.FirstOrDefault(r => (string)r["playerId"] == playerId);
 				if (mine == null) {
-					mine = new JObject { ["playerId"] = playerId, ["name"] = (string)request["name"] ?? playerId, ["score"] = 0 };
+					mine = new JObject { ["playerId"] = playerId, ["score"] = 0 };
 					records.Add(mine);
 				}
 				mine["score"] = Math.Max((int)mine["score"], (int)request["score"]);
@@ -101,7 +101,7 @@ public class ParseStandInServer
 				if (!challenges.ContainsKey(challengeId)) challenges[challengeId] = new Dictionary<string, JObject>();
 				Dictionary<string, JObject> records = challenges[challengeId];
 				JObject sent = (JObject)request["record"];
-				JObject mine = records.ContainsKey(playerId) ? records[playerId] : new JObject { ["name"] = (string)sent["name"] ?? playerId };
+				JObject mine = records.ContainsKey(playerId) ? records[playerId] : new JObject();
 				mine["playerId"] = playerId;
 				foreach (string slot in new[] { "score1", "score2", "score3", "completion" }) {
 					mine[slot] = Math.Max((int?)mine[slot] ?? 0, (int?)sent[slot] ?? 0);

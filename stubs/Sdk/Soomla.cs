@@ -1,4 +1,4 @@
-// Stand-in for the Soomla SDK (Soomla.Traceback, Soomla.Levelup): prints what it is given.
+// Stand-in for the Soomla SDK (Soomla.Traceback): prints what it is given.
 using UnityEngine;
 
 namespace Soomla.Traceback
@@ -10,9 +10,4 @@ namespace Soomla.Traceback
 			Debug.Log("Soomla: Traceback initialize for user " + userId + " debug=" + debug);
 		}
 	}
-}
-
-namespace Soomla.Levelup
-{
-	public class Level { }
 }

@@ -19,16 +19,5 @@ namespace MusicTwist.UI
 		{
 			listeners.Remove(listener);
 		}
-
-		public static bool onBackPress()
-		{
-			BackPressListener[] current = listeners.ToArray();
-			for (int i = current.Length - 1; i >= 0; i--) {
-				if (current[i].onBackPress()) {
-					return true;
-				}
-			}
-			return false;
-		}
 	}
 }

@@ -5,10 +5,6 @@ namespace MusicTwist.UI
 	/// </summary>
 	public class ItemBuyDiamonData : ItemDiamondData
 	{
-		public ItemBuyDiamonData()
-		{
-		}
-
 		public ItemBuyDiamonData(int diamond, float multiples, float price, string priceString, string productId, int index)
 		{
 			this.diamond = diamond;

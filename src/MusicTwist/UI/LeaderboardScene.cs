@@ -11,7 +11,7 @@ namespace MusicTwist.UI
 	/// The song's friend leaderboard (additive scene "Leaderboard"): cached records at once, then
 	/// fresh ones from the server.
 	/// </summary>
-	public class LeaderboardScene : MonoBehaviour, BackPressListener
+	public class LeaderboardScene : MonoBehaviour
 	{
 		public Text title;
 		public List<Text> rows;
@@ -56,22 +56,6 @@ namespace MusicTwist.UI
 			SoundManager.playSoundOnClick();
 			SceneManager.UnloadSceneAsync("TwistTheBall-PlatformJumper/Scene/Leaderboard");
 			if (onBackPressListener != null) onBackPressListener();
-		}
-
-		public bool onBackPress()
-		{
-			onClickBack();
-			return true;
-		}
-
-		private void OnEnable()
-		{
-			BackPressHandler.addListener(this);
-		}
-
-		private void OnDisable()
-		{
-			BackPressHandler.removeListener(this);
 		}
 	}
 }

@@ -6,7 +6,6 @@ namespace MusicTwist.UI
 	public class MyRecord
 	{
 		public string playerId;
-		public string name;
 		public int score1;
 		public int score2;
 		public int score3;
