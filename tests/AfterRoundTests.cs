@@ -9,7 +9,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
-using static RoundTests;
 
 public class AfterRoundTests : GameTest, IDisposable
 {

@@ -20,45 +20,6 @@ public class RoundTests : GameTest, IDisposable
 		GameManager.setGameMode(GameManager.MODE_NOMAL);
 	}
 
-	static FieldInfo member(Type type, string name)
-	{
-		return type.GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static);
-	}
-
-	/// <summary>A GameManager field without a public path (static ones with a null target).</summary>
-	internal static T get<T>(object target, string name)
-	{
-		return (T)member(target == null ? typeof(GameManager) : target.GetType(), name).GetValue(target);
-	}
-
-	internal static void set(object target, string name, object value)
-	{
-		member(target == null ? typeof(GameManager) : target.GetType(), name).SetValue(target, value);
-	}
-
-	internal static object call(object target, string name, params object[] args)
-	{
-		return target.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance, args.Select(a => a.GetType()).ToArray()).Invoke(target, args);
-	}
-
-	/// <summary>Opens the song from the songbook and starts the ball.</summary>
-	internal static GameManager play(string song = "Emotional EDM")
-	{
-		Assert.True(Launcher.tap(song + "/Play"));
-		Assert.True(until(() => find<GameManager>() != null));
-		return startBall();
-	}
-
-	internal static GameManager startBall()
-	{
-		// The music file is read on another thread, in real time.
-		AudioSource music = GameObject.Find("UnityAudio").GetComponent<AudioSource>();
-		until(() => music.clip != null);
-		EngineLoop.run(1);
-		Assert.True(Launcher.tap("screen"));
-		return find<GameManager>();
-	}
-
 	internal sealed class Combos : EventListener<ComboGainEvent>, IDisposable
 	{
 		public readonly List<int> levels = new List<int>();

@@ -10,7 +10,6 @@ using MusicTwist.Parse;
 using MusicTwist.UI;
 using UnityEngine;
 using Xunit;
-using static SongbookFlowTests;
 
 public class ServerTests : GameTest, IDisposable
 {

@@ -30,44 +30,6 @@ public class SongbookFlowTests : GameTest, IDisposable
 		if (configChanged) useRemoteConfig(null);
 	}
 
-	internal static int freePort()
-	{
-		TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-		free.Start();
-		int port = ((IPEndPoint)free.LocalEndpoint).Port;
-		free.Stop();
-		return port;
-	}
-
-	/// <summary>An HTTP server on a free loopback port; each request is answered on its own thread.</summary>
-	internal static HttpListener listen(Action<HttpListenerContext> answer, out string url)
-	{
-		url = "http://" + IPAddress.Loopback + ":" + freePort();
-		HttpListener http = new HttpListener();
-		http.Prefixes.Add(url + "/");
-		http.Start();
-		new Thread(() => {
-			try {
-				while (true) {
-					HttpListenerContext c = http.GetContext();
-					ThreadPool.QueueUserWorkItem(_ => { try { answer(c); c.Response.Close(); } catch (Exception) { } });
-				}
-			} catch (Exception) { }
-		}) { IsBackground = true }.Start();
-		return http;
-	}
-
-	internal static void relaunch()
-	{
-		EngineLoop.reset();
-		start();
-	}
-
-	internal static SongHolder row(string songId)
-	{
-		return UnityEngine.Object.FindObjectsOfType<SongHolder>().First(h => h.songData.songId == songId);
-	}
-
 	/// <summary>Serves example/server/songs as the song host; names ending with `failing` answer 404.</summary>
 	void serveSongs()
 	{

@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using MusicTwist;
 using MusicTwist.UI;
@@ -107,5 +110,82 @@ public abstract class GameTest
 		GameSystem.instance.isAutoplay = false;
 		until(() => find<SummaryScene>() != null);
 		EngineLoop.run(0.5f);
+	}
+
+	static FieldInfo member(Type type, string name)
+	{
+		return type.GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static);
+	}
+
+	/// <summary>A GameManager field without a public path (static ones with a null target).</summary>
+	internal static T get<T>(object target, string name)
+	{
+		return (T)member(target == null ? typeof(GameManager) : target.GetType(), name).GetValue(target);
+	}
+
+	internal static void set(object target, string name, object value)
+	{
+		member(target == null ? typeof(GameManager) : target.GetType(), name).SetValue(target, value);
+	}
+
+	internal static object call(object target, string name, params object[] args)
+	{
+		return target.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance, args.Select(a => a.GetType()).ToArray()).Invoke(target, args);
+	}
+
+	/// <summary>Opens the song from the songbook and starts the ball.</summary>
+	internal static GameManager play(string song = "Emotional EDM")
+	{
+		Assert.True(Launcher.tap(song + "/Play"));
+		Assert.True(until(() => find<GameManager>() != null));
+		return startBall();
+	}
+
+	internal static GameManager startBall()
+	{
+		// The music file is read on another thread, in real time.
+		AudioSource music = GameObject.Find("UnityAudio").GetComponent<AudioSource>();
+		until(() => music.clip != null);
+		EngineLoop.run(1);
+		Assert.True(Launcher.tap("screen"));
+		return find<GameManager>();
+	}
+
+	internal static int freePort()
+	{
+		TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+		free.Start();
+		int port = ((IPEndPoint)free.LocalEndpoint).Port;
+		free.Stop();
+		return port;
+	}
+
+	/// <summary>An HTTP server on a free loopback port; each request is answered on its own thread.</summary>
+	internal static HttpListener listen(Action<HttpListenerContext> answer, out string url)
+	{
+		url = "http://" + IPAddress.Loopback + ":" + freePort();
+		HttpListener http = new HttpListener();
+		http.Prefixes.Add(url + "/");
+		http.Start();
+		new Thread(() => {
+			try {
+				while (true) {
+					HttpListenerContext c = http.GetContext();
+					ThreadPool.QueueUserWorkItem(_ => { try { answer(c); c.Response.Close(); } catch (Exception) { } });
+				}
+			} catch (Exception) { }
+		}) { IsBackground = true }.Start();
+		return http;
+	}
+
+	internal static void relaunch()
+	{
+		EngineLoop.reset();
+		start();
+	}
+
+	internal static SongHolder row(string songId)
+	{
+		return UnityEngine.Object.FindObjectsOfType<SongHolder>().First(h => h.songData.songId == songId);
 	}
 }
