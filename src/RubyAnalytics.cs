@@ -69,13 +69,13 @@ public class RubyAnalytics : MonoBehaviour
         if (sessionCount == 1)
             category = "firstopen";
 
+        // Set before the session events are logged, so the isInitted checks in logEvent and
+        // logFirebaseEvent let them through.
+        isInitted = true;
         logEventCount(category);
         logAppFlyerEvent(category);
         // AppsFlyer answers with a message to the start scene's object of this name: didReceiveConversionData.
         AppsFlyer.loadConversionData("RubyAnalytics");
-        // Set after the session events are logged, so those events are dropped by the isInitted
-        // checks in logEvent and logFirebaseEvent; AppsFlyer still gets them.
-        isInitted = true;
     }
 
     /// <summary>
@@ -211,8 +211,9 @@ public class RubyAnalytics : MonoBehaviour
                 //We only extract the campaign and getting the source information only when the user have happened to be the attributed user counter, ie: the first time the user opens the app after downloading through the specific medium source
                 if (dict.ContainsKey("is_first_launch"))
                 {
-                    // The flag is matched as text, so both "true" and "1" count as a first launch.
-                    if (dict["is_first_launch"].ToString().Equals("true") || dict["is_first_launch"].ToString().Equals("1"))
+                    // The flag is matched as text in any case, so "true", a JSON true and "1" count as a
+                    // first launch.
+                    if (dict["is_first_launch"].ToString().Equals("true", StringComparison.OrdinalIgnoreCase) || dict["is_first_launch"].ToString().Equals("1"))
                     {
                         Log("checking af_status");
 

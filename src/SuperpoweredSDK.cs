@@ -2,6 +2,7 @@ using System.IO;
 using UnityEngine;
 using MusicTwist;
 using System;
+using DG.Tweening;
 
 /// <summary>
 /// Android only implmenetation of Superpowered SDK.
@@ -36,7 +37,9 @@ public class SuperpoweredSDK : SoundManagerImpl
     /// </summary>
     public void play()
     {
-        // Volume is forced back to full because a fade-out may have left it at zero.
+        // Volume is forced back to full because a fade-out may have left it at zero; a fade-out
+        // still running is stopped first.
+        DOTween.Kill(this);
         setVolume(1f);
         playerProxy.CallStatic("Play");
     }
@@ -79,9 +82,9 @@ public class SuperpoweredSDK : SoundManagerImpl
             {
                 if (playOnLoaded)
                 {
-                    // seekTo multiplies by 1000 again, and position has already been converted to
-                    // milliseconds above.
-                    seekTo(position);
+                    // seekTo takes seconds, and position has already been converted to milliseconds
+                    // above.
+                    seekTo(position / 1000f);
                     play();
                 }
                 if (callback != null)
@@ -216,12 +219,12 @@ public class SuperpoweredSDK : SoundManagerImpl
     public void fadeOutMusic(int time)
     {
         int start = 1;
-        // Fades volume from 1 to 0 over time seconds; the tween is not tied to the song, so a
-        // later play resets volume to 1.
+        // Fades volume from 1 to 0 over time seconds; a later play stops the fade and resets
+        // volume to 1.
         DG.Tweening.DOVirtual.Float(start, 0, time, delegate (float v)
         {
             setVolume(v);
-        });
+        }).SetId(this);
     }
 
     public void resetVelocity()

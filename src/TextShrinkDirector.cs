@@ -35,7 +35,7 @@ public class TextShrinkDirector : MonoBehaviour
                 // rebuild is ignored so the text stays cut.
                 if (GetComponentInParent<HorizontalLayoutGroup>() != null)
                 {
-                    LayoutRebuilder.ForceRebuildLayoutImmediate(GetComponentInParent<RectTransform>());
+                    LayoutRebuilder.ForceRebuildLayoutImmediate(GetComponentInParent<HorizontalLayoutGroup>().GetComponent<RectTransform>());
                 }
             }
             catch

@@ -10,6 +10,7 @@ using Xunit;
 public class ServicesTests : GameTest, IDisposable
 {
 	static readonly FieldInfo rateUsInstance = typeof(RateUsManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
+	static readonly FieldInfo analyticsInitted = typeof(RubyAnalytics).GetField("isInitted", BindingFlags.NonPublic | BindingFlags.Static);
 
 	public void Dispose()
 	{
@@ -34,7 +35,11 @@ public class ServicesTests : GameTest, IDisposable
 	[Fact]
 	public void sessionsAreCountedFromTheFirstOpen()
 	{
+		// As in a new process, nothing is initialised yet.
+		analyticsInitted.SetValue(null, false);
 		start();
+		Assert.Equal(1, count("Analytics: firstopen "));
+		Assert.Equal(1, count("Firebase: event firstopen {session=1}"));
 		EngineLoop.reset();
 		start();
 		Assert.Equal(2, PlayerPrefs.GetInt("session_count", -1));
@@ -85,6 +90,8 @@ public class ServicesTests : GameTest, IDisposable
 		Assert.Equal("spring", userProperty("Campaign"));
 		RubyAnalytics.processConversionData("{\"is_first_launch\": 1, \"af_status\": \"Organic\", \"media_source\": \"net\"}");
 		Assert.Equal("Organic", userProperty("Source"));
+		RubyAnalytics.processConversionData("{\"is_first_launch\": true, \"af_status\": \"Non-organic\", \"media_source\": \"web\"}");
+		Assert.Equal("Non-organic:web", userProperty("Source"));
 	}
 
 	[Fact]
@@ -201,6 +208,42 @@ public class ServicesTests : GameTest, IDisposable
 		sound.unPauseMp3();
 		EngineLoop.run(0.5f);
 		Assert.Equal(paused + 0.5f, sound.currentMp3Time(), 0.05f);
+
+		// Play stops a fade-out that is still running.
+		call(sound, "fadeOutMusic", 1);
+		EngineLoop.run(0.5f);
+		call(sound, "playMp3");
+		EngineLoop.run(1);
+		Assert.Equal(1, GameObject.Find("UnityAudio").GetComponent<AudioSource>().volume);
+	}
+
+	[Fact]
+	public void aSoundManagerLoadedAgainLeavesTheFirstInCharge()
+	{
+		start();
+		SoundManager first = SoundManager.instance;
+		new GameObject("SoundManager").AddComponent<SoundManager>();
+		EngineLoop.step();
+		Assert.Same(first, SoundManager.instance);
+		Assert.Single(UnityEngine.Object.FindObjectsOfType<SoundManager>());
+	}
+
+	[Fact]
+	public void superpoweredSeeksACachedSongInSecondsAndPlayStopsAFade()
+	{
+		SuperpoweredSDK sdk = new SuperpoweredSDK();
+		sdk.init();
+		SongData song = new SongData { songId = "s", mp3 = "/music/s.mp3", isEncrypted = true, fromDevice = true };
+		sdk.loadSong(null, song, false, 0, null);
+		sdk.loadSong(null, song, true, 2.5f, null);
+		Assert.Equal(1, count("MusicPlayer.SetPosition(2500)"));
+
+		sdk.fadeOutMusic(1);
+		EngineLoop.run(0.5f);
+		sdk.play();
+		int volumes = count("MusicPlayer.SetVolume(");
+		EngineLoop.run(1);
+		Assert.Equal(volumes, count("MusicPlayer.SetVolume("));
 	}
 
 	[Fact]

@@ -20,6 +20,7 @@ public class SongbookFlowTests : GameTest, IDisposable
 	int requests;
 	string failing = "none";
 	int trackDelay;
+	int mp3Drop = -1;
 	bool configChanged;
 
 	public void Dispose()
@@ -29,7 +30,8 @@ public class SongbookFlowTests : GameTest, IDisposable
 		if (configChanged) useRemoteConfig(null);
 	}
 
-	/// <summary>Serves example/server/songs as the song host; names ending with `failing` answer 404.</summary>
+	/// <summary>Serves example/server/songs as the song host; names ending with `failing` answer 404; with mp3Drop set,
+	/// the mp3 sends half its bytes and drops its connection that many ms later.</summary>
 	void serveSongs()
 	{
 		string dir = Path.Combine(AppContext.BaseDirectory, "../../../../example/server/songs"), url;
@@ -42,6 +44,13 @@ public class SongbookFlowTests : GameTest, IDisposable
 				return;
 			}
 			byte[] bytes = File.ReadAllBytes(Path.Combine(dir, name));
+			if (name.EndsWith(".mp3") && mp3Drop >= 0) {
+				c.Response.ContentLength64 = bytes.Length;
+				c.Response.OutputStream.Write(bytes, 0, bytes.Length / 2);
+				Thread.Sleep(mp3Drop);
+				c.Response.Abort();
+				return;
+			}
 			c.Response.OutputStream.Write(bytes, 0, bytes.Length);
 		}, out url);
 		Environment.SetEnvironmentVariable("MUSICTWIST_URL_MAP", "https://songs.musictwist.example=" + url);
@@ -81,16 +90,25 @@ public class SongbookFlowTests : GameTest, IDisposable
 	[Fact]
 	public void failedDownloadShowsNetworkErrorAndTakesTapsAgain()
 	{
-		failing = "";
+		// The mp3's progress starts the 10 s stall timer before both files fail. The timer runs in game
+		// time: frames are paced as on a device while the song downloads.
+		failing = ".json";
+		mp3Drop = 300;
 		serveSongs();
 		start();
+		EngineLoop.pacing = true;
 		Launcher.tap(FAR + "/Play");
 		Assert.True(until(() => dialogMessage() == LeanLocalization.GetTranslationText("network_error_msg")));
+		EngineLoop.pacing = false;
 		EngineLoop.step();
 		Assert.Null(find<LoadingProgress>());
 		Assert.Equal(0, PlayerPrefs.GetInt(REVISION, 0));
 		Assert.True(Launcher.tap("Dialog(Clone)/OK"));
+		EngineLoop.run(11);
+		Assert.Null(dialogMessage());
 		failing = "none";
+		mp3Drop = -1;
+		EngineLoop.pacing = true;
 		Assert.True(Launcher.tap(FAR + "/Play"));
 		Assert.True(until(() => find<GameManager>() != null));
 	}
@@ -127,20 +145,26 @@ public class SongbookFlowTests : GameTest, IDisposable
 	[Fact]
 	public void diamondSongPlaysWithEnoughDiamondsElseOffersTheStore()
 	{
-		User.main.diamonds = 150;
+		User.main.diamonds = 50;
 		start();
+		Launcher.tap("Crystal Rain/Locked/Unlock");
+		Assert.Equal(LeanLocalization.GetTranslationText("not_enough_diamond"), dialogMessage());
+		Launcher.tap("Dialog(Clone)/Yes");
+		Assert.True(until(() => find<DiamondStore>() != null));
+		Assert.Equal(50, User.main.diamonds);
+
+		User.main.diamonds = 150;
+		relaunch();
 		Launcher.tap("Crystal Rain/Locked/Unlock");
 		Assert.Equal("Unlock this song for 100 diamonds?", dialogMessage());
 		Launcher.tap("Dialog(Clone)/Yes");
 		Assert.Equal(50, User.main.diamonds);
 		Assert.True(until(() => find<GameManager>() != null));
 
+		// The bought song stays unlocked.
 		relaunch();
-		Launcher.tap("Crystal Rain/Locked/Unlock");
-		Assert.Equal(LeanLocalization.GetTranslationText("not_enough_diamond"), dialogMessage());
-		Launcher.tap("Dialog(Clone)/Yes");
-		Assert.True(until(() => find<DiamondStore>() != null));
-		Assert.Equal(50, User.main.diamonds);
+		Assert.True(row("Crystal Rain").buttonPlay.activeInHierarchy);
+		Assert.False(row("Crystal Rain").btnUnlock.activeInHierarchy);
 	}
 
 	[Fact]

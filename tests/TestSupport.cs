@@ -171,7 +171,7 @@ public abstract class GameTest
 			try {
 				while (true) {
 					HttpListenerContext c = http.GetContext();
-					ThreadPool.QueueUserWorkItem(_ => { try { answer(c); c.Response.Close(); } catch (Exception) { } });
+					new Thread(() => { try { answer(c); c.Response.Close(); } catch (Exception) { } }) { IsBackground = true }.Start();
 				}
 			} catch (Exception) { }
 		}) { IsBackground = true }.Start();

@@ -117,12 +117,20 @@ namespace MusicTwist
                         GameSystem.instance.StopCoroutine(waitCoroutine);
                         waitCoroutine = null;
                     }
-                    GameObject.FindObjectOfType<LoadingProgress>().closeDialog(delegate {
-                        if (downloadCallback != null)
-                        {
-                            downloadCallback();
-                        }
-                    });
+                    // The dialog's scene may still be loading when both files are already done.
+                    if (GameObject.FindObjectOfType<LoadingProgress>() != null)
+                    {
+                        GameObject.FindObjectOfType<LoadingProgress>().closeDialog(delegate {
+                            if (downloadCallback != null)
+                            {
+                                downloadCallback();
+                            }
+                        });
+                    }
+                    else if (downloadCallback != null)
+                    {
+                        downloadCallback();
+                    }
 
                 }else{
                     Log("wait for another file");
@@ -133,6 +141,12 @@ namespace MusicTwist
                 // failure alone shows nothing.
                 if (completeFileAudio && completeFileTrack)
                 {
+                    // Stops the 10-second stall timer so it cannot show a second error.
+                    if (waitCoroutine != null)
+                    {
+                        GameSystem.instance.StopCoroutine(waitCoroutine);
+                        waitCoroutine = null;
+                    }
                     hiding = true;
                     if (GameObject.FindObjectOfType<LoadingProgress>() != null)
                     {
@@ -192,6 +206,11 @@ namespace MusicTwist
                 });
             }
             DialogUtil.showDialogConfirm(LeanLocalization.GetTranslationText("error"), LeanLocalization.GetTranslationText("network_error_msg"), LeanLocalization.GetTranslationText("ok"));
+            // Clears the songbook's animating lock, as the failure path does.
+            if (GameObject.FindObjectOfType<Songbook>() != null)
+            {
+                GameObject.FindObjectOfType<Songbook>().isAnimating = false;
+            }
         }
 
         /// <summary>

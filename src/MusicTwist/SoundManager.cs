@@ -42,6 +42,11 @@ namespace MusicTwist
 
 		void Awake ()
 		{
+			// One kept from an earlier load stays the instance; a later copy removes itself.
+			if (_instance != null && _instance != this) {
+				Destroy (gameObject);
+				return;
+			}
 			// Set here as well as in the getter so a SoundManager placed in a scene becomes the
 			// instance.
 			_instance = this;

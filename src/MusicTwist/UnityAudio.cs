@@ -62,7 +62,8 @@ namespace MusicTwist
 
 		public void play()
 		{
-			// A fade-out may have left the volume at zero.
+			// A fade-out may have left the volume at zero, or still be running: it is stopped.
+			DOTween.Kill(this);
 			audioSource.volume = 1;
 			audioSource.Play();
 		}
@@ -101,7 +102,7 @@ namespace MusicTwist
 
 		public void fadeOutMusic(int time)
 		{
-			DOVirtual.Float(1, 0, time, (float v) => audioSource.volume = v);
+			DOVirtual.Float(1, 0, time, (float v) => audioSource.volume = v).SetId(this);
 		}
 
 		public void resetVelocity()

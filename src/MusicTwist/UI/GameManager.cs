@@ -125,6 +125,10 @@ namespace MusicTwist.UI
 		internal SongModel.Track mainTrack;
 		private SongModel.Track nextTrack;
 		private SongModel.Track endLessGenTrack;
+		/// <summary>
+		/// Parses the endless song that sets the tracks above; joined before they are read.
+		/// </summary>
+		private Thread endlessSongThread;
 		internal SongModel.Song song;
 
 		/// <summary>
@@ -711,7 +715,7 @@ namespace MusicTwist.UI
 			string text = asset.text;
 			// Only the first load sets mainTrack and endLessGenTrack. Later loads fill nextTrack,
 			// which is swapped in when the current track ends.
-			Thread thread = new Thread(new ThreadStart(() => {
+			endlessSongThread = new Thread(new ThreadStart(() => {
 				song = JsonReader.Deserialize<SongModel.Song>(text);
 				nextTrack = song.tracks[trackIndex];
 				if(endlessModePlayNoteIndex < 0) {
@@ -720,7 +724,7 @@ namespace MusicTwist.UI
 					endLessGenTrack = mainTrack;
 				}
 			}));
-			thread.Start();
+			endlessSongThread.Start();
 		}
 
 		private void onRestart()
@@ -1265,6 +1269,7 @@ namespace MusicTwist.UI
 			// rises by speedUpEndless.
 			if (endlessModePlayNoteIndex >= mainTrack.notes.Count) {
 				endlessModePlayNoteIndex = 0;
+				endlessSongThread.Join();
 				mainTrack = nextTrack;
 				gameSpeed += speedUpEndless;
 			}
@@ -1349,7 +1354,7 @@ namespace MusicTwist.UI
 			GC.Collect ();
 			yield return null;
 			// The endless song is read on a thread (genNewEndlessSong); its first track is laid out below.
-			while (mainTrack == null)
+			while (endlessSongThread != null && !endlessSongThread.Join(0))
 				yield return null;
 
 			firstPlatform = GameObject.Find("CubeStart").transform;
@@ -1889,8 +1894,8 @@ namespace MusicTwist.UI
 				renderedNoteIndex += 1;
 				int noteIndex = renderedNoteIndex;
 
-				// The next song is parsed 10 notes before this one ends, so nextTrack is ready at
-				// the switch.
+				// The next song is parsed 10 notes before this one ends; the switch waits until
+				// nextTrack is set.
 				if (noteIndex == endLessGenTrack.notes.Count - 10) {
 					genNewEndlessSong();
 				}
@@ -1899,6 +1904,7 @@ namespace MusicTwist.UI
 				if (isEndOfSong) {
 					duration = 0.5f;
 					renderedNoteIndex = -1;
+					endlessSongThread.Join();
 					this.endLessGenTrack = nextTrack;
 					endLessModeDistanceExtend -= endLessModeDistanceExtendChange;
 					endLessModeDistanceExtend = Math.Max(0, endLessModeDistanceExtend);

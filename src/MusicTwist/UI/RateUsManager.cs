@@ -181,14 +181,13 @@ namespace MusicTwist.UI
         }
 
         /// <summary>
-        /// The played songs are kept as one "_"-joined string and checked with Contains, so an id
-        /// that is a substring of one already stored, such as "1" after "12", is treated as already
-        /// counted.
+        /// The played songs are kept as one "_"-joined string and matched whole, so "1" after "12"
+        /// is counted.
         /// </summary>
         internal void checkToIncreaseCounter1(string songId)
         {
             string str = PlayerPrefs.GetString(PREFS_COUNTER1_COUNTED_SONGS, string.Empty);
-            if (!str.Contains(songId))
+            if (!(str + "_").Contains("_" + songId + "_"))
             {
                 str = str + "_" + songId;
                 PlayerPrefs.SetString(PREFS_COUNTER1_COUNTED_SONGS, str);

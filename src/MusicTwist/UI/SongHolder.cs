@@ -69,14 +69,14 @@ namespace MusicTwist.UI
 		/// <summary>
 		/// Ad songs unlock only through the ads flag; other songs unlock by zero stars needed,
 		/// enough stars, the trial, a diamond or ads flag, or any best score above 0. Diamond songs
-		/// always show the buy button here.
+		/// show the buy button until they are bought.
 		/// </summary>
 		public void updateUI()
 		{
             if (!songData.type.Equals("ads"))
 			{
 				btnWatchAds.SetActive(false);
-                if (songData.type.Equals("diamonds")){
+                if (songData.type.Equals("diamonds") && !SongHelper.isUnlockedByDiamond(songData.songId)){
                     descriptionText.updatePhraseName("pay_diamond_to_unlock");
                     iconLock.SetActive(false);
                     btnUnlock.SetActive(true);
@@ -276,6 +276,7 @@ namespace MusicTwist.UI
                                   // The diamonds are taken only inside the Yes handler, after the
                                   // price check made when the dialog opened.
                                   Diamond.updateUserDiamond(-price);
+                                  SongHelper.setUnlockedByDiamond(songData.songId);
 
                                     // --- Firebase log event
                                    SongHelper.logEventSongStart(songData, "diamond");
@@ -384,7 +385,7 @@ namespace MusicTwist.UI
 
         /// <summary>
         /// Expected to be called often from outside; when the trial ends it relocks the row, but
-        /// only if it was shown unlocked.
+        /// only if it was shown unlocked and nothing else unlocks it.
         /// </summary>
         public void onCountdown(){
             if (isUnlocked30Mins)
@@ -397,7 +398,11 @@ namespace MusicTwist.UI
                 }else if (setUnlocked){
                     textCountdown.gameObject.SetActive(false);
                     isUnlocked30Mins = false;
-                    setLocked();
+                    // Relocks only where updateUI's other rules would not keep the row unlocked.
+                    if (songData.starsToUnlock > User.main.stars && !SongHelper.isUnlockedByDiamond(songData.songId) && Score.loadBestScore(songData.file) <= 0)
+                    {
+                        setLocked();
+                    }
                 }
             }
         }

@@ -17,7 +17,7 @@ namespace MusicTwist.UI {
                 // positions.
                 if (GetComponentInParent<HorizontalLayoutGroup>() != null)
                 {
-                    LayoutRebuilder.ForceRebuildLayoutImmediate(GetComponentInParent<RectTransform>());
+                    LayoutRebuilder.ForceRebuildLayoutImmediate(GetComponentInParent<HorizontalLayoutGroup>().GetComponent<RectTransform>());
                 }
             } catch (Exception)
             {
