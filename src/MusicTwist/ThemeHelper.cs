@@ -12,7 +12,7 @@ namespace MusicTwist
         {
             // Stored id 0 means random; any positive id n maps to theme n - 1. With nothing
             // stored, id 1 gives the first theme.
-            GameSystem.currentThemeId = PlayerPrefs.GetInt("current_theme_id", 1);
+            GameSystem.currentThemeId = PlayerPrefs.GetInt("current_theme_id", RemoteConfig.DEFAULT_THEME_ID);
             if (GameSystem.currentThemeId > 0)
             { 
                 GameSystem.currentTheme = (Themes)(GameSystem.currentThemeId - 1);

@@ -38,10 +38,6 @@ namespace MusicTwist.UI
 		/// 1.4. Endless spawning also uses it as the minimum gap between platforms.
 		/// </summary>
 		public const float INCREASED_SPEED_STEP = 0.2f;
-		/// <summary>
-		/// gameMode is also compared against the literal 2 elsewhere, so these values must stay as
-		/// they are.
-		/// </summary>
 		public const int MODE_NOMAL = 0;
 		public const int MODE_ENDLESS = 1;
 		public const int MODE_CHALLENGE = 2;
@@ -91,11 +87,11 @@ namespace MusicTwist.UI
 		/// Static, so the value survives scene loads. Awake forces endless mode when no songData
 		/// was set.
 		/// </summary>
-		private static int gameMode = 0;
+		private static int gameMode = MODE_NOMAL;
 
 		#region song section data variable
 		public static float gameSpeed = DEFAULT_GAME_SPEED;
-		public static float bgCubeSpeed = 2f;
+		public static float bgCubeSpeed = BG_CUBE_DEFAULT_SPEED;
 		#endregion song section data variable
 
 		// Load from remote config
@@ -352,7 +348,7 @@ namespace MusicTwist.UI
 					int percent = getCompleteNotePercent();
 					// In challenge mode, a run below 3 percent goes straight back to the challenge
 					// scene and skips the summary.
-					if(gameMode == 2 && percent < 3) {
+					if(gameMode == MODE_CHALLENGE && percent < 3) {
 						gobackToChallengeScene(this);
 					} else {
 						foreach( GameObject obj in listPlatform ) {
@@ -365,7 +361,7 @@ namespace MusicTwist.UI
 					}
 					// Completion is saved for every challenge run, including those that skip the
 					// summary.
-					if(gameMode == 2) {
+					if(gameMode == MODE_CHALLENGE) {
 						ChallengeHelper.saveSongCompletion(ChallengeScene.challengeData.challengeId, songData.songId, percent);
 					}
 				});
@@ -409,7 +405,7 @@ namespace MusicTwist.UI
 			}
 
 			// The event name follows the song's slot in the challenge and falls back to song 1.
-			if(gameMode == 2) {
+			if(gameMode == MODE_CHALLENGE) {
 				string eventName = "complete_challenge_song_1";
 				if(songData.songId.Equals(ChallengeScene.challengeData.song2.songId)) {
 					eventName = "complete_challenge_song_2";
@@ -1319,7 +1315,7 @@ namespace MusicTwist.UI
 			comboLevel = Mathf.Clamp(combo, 0, 3);
 
 			EventManager.TriggerEvent (new ComboGainEvent (comboLevel));
-			bgCubeSpeed = 2f * (comboLevel + 1);
+			bgCubeSpeed = BG_CUBE_DEFAULT_SPEED * (comboLevel + 1);
 			if (combo > maxComboLevelReached) {
 				maxComboLevelReached = combo;
 			}

@@ -363,7 +363,7 @@ namespace MusicTwist.UI
             }
 
             SongHelper.loadSong(songData, delegate () {
-                GameManager.setGameMode(0);
+                GameManager.setGameMode(GameManager.MODE_NOMAL);
 				// disappear effect
                 if (freeShop != null){
                     freeShop.startDisappearanceEffect(loadGameplayScene);

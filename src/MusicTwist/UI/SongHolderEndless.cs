@@ -43,7 +43,7 @@ namespace MusicTwist.UI
 		private IEnumerator loadGameplayScene(){
 			// Mode 1 is endless; the 0.7 s wait lets the songbook's disappear effect play before
 			// the level scene loads.
-			GameManager.setGameMode(1);
+			GameManager.setGameMode(GameManager.MODE_ENDLESS);
 			GameObject.FindObjectOfType<Songbook>().disappearNDestroy ();
 			yield return new WaitForSeconds(0.7f);
 			// xử lý tên theme
