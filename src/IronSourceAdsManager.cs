@@ -538,8 +538,7 @@ public class IronSourceAdsManager : MonoBehaviour
 		hide = false;
 		IronSource.Agent.loadBanner(bannerSize, bannerPosition);
 
-		string logMessage = "loadBanner";
-		Log(logMessage);
+		Log("loadBanner");
 	}
 
 	public void displayBanner()
@@ -547,8 +546,7 @@ public class IronSourceAdsManager : MonoBehaviour
 		hide = false;
 		IronSource.Agent.displayBanner();
 
-		string logMessage = "displayBanner";
-		Log(logMessage);
+		Log("displayBanner");
 	}
 
 	/// <summary>
@@ -576,8 +574,7 @@ public class IronSourceAdsManager : MonoBehaviour
 		hide = true;
 		IronSource.Agent.hideBanner();
 
-		string logMessage = "hideBanner";
-		Log(logMessage);
+		Log("hideBanner");
 	}
 
 	public void destroyBanner()
@@ -588,8 +585,7 @@ public class IronSourceAdsManager : MonoBehaviour
 		// destroyed one.
 		isBannerLoaded = false;
 
-		string logMessage = "destroyBanner";
-		Log(logMessage);
+		Log("destroyBanner");
 	}
 	/************* Banner AdInfo Delegates *************/
 	bool hide = false;
@@ -613,8 +609,7 @@ public class IronSourceAdsManager : MonoBehaviour
 		// without reloading.
 		isBannerLoaded = true;
 
-		string logMessage = "BannerAdLoadedEvent";
-		Log(logMessage);
+		Log("BannerAdLoadedEvent");
 	}
 	void BannerAdLoadFailedEvent(IronSourceError err)
 	{
@@ -623,8 +618,7 @@ public class IronSourceAdsManager : MonoBehaviour
 		paramData["status"] = "ads_load_failed";
 		SingletonMono<AdsService>.Instance.LogEvent(eventBanner, paramData);
 
-		string logMessage = "BannerAdLoadFailedEvent: " + err.getCode() + ": " + err.getDescription();
-		Log(logMessage);
+		Log("BannerAdLoadFailedEvent: " + err.getCode() + ": " + err.getDescription());
 	}
 	void BannerAdClickedEvent()
 	{
@@ -633,8 +627,7 @@ public class IronSourceAdsManager : MonoBehaviour
 		paramData["status"] = "ads_click";
 		SingletonMono<AdsService>.Instance.LogEvent(eventBanner, paramData);
 
-		string logMessage = "BannerAdClickedEvent";
-		Log(logMessage);
+		Log("BannerAdClickedEvent");
 	}
 	void BannerAdScreenPresentedEvent()
 	{
@@ -643,8 +636,7 @@ public class IronSourceAdsManager : MonoBehaviour
 		paramData["status"] = "ads_screen_presented";
 		SingletonMono<AdsService>.Instance.LogEvent(eventBanner, paramData);
 
-		string logMessage = "BannerAdScreenPresentedEvent";
-		Log(logMessage);
+		Log("BannerAdScreenPresentedEvent");
 
 		// The banner count event fires on screen presented, not on load.
 		logEvent(eventBannerShow);
@@ -656,7 +648,6 @@ public class IronSourceAdsManager : MonoBehaviour
 		paramData["status"] = "ads_screen_dismissed";
 		SingletonMono<AdsService>.Instance.LogEvent(eventBanner, paramData);
 
-		string logMessage = "BannerAdScreenDismissedEvent";
-		Log(logMessage);
+		Log("BannerAdScreenDismissedEvent");
 	}
 }

@@ -52,8 +52,7 @@ public class SuperpoweredSDK : SoundManagerImpl
 
     public bool isPlaying()
     {
-        bool isPlaying = playerProxy.CallStatic<bool>("IsPlaying");
-        return isPlaying;
+        return playerProxy.CallStatic<bool>("IsPlaying");
     }
 
     public void cleanup()

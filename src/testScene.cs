@@ -64,8 +64,7 @@ public class testScene : MonoBehaviour
         for (int i = 0; i <= 8; i++)
         {
             var newPlatform = Instantiate(platformPrefab);
-            var trans = newPlatform.transform;
-            trans.SetParent(transform, true);
+            newPlatform.transform.SetParent(transform, true);
             newPlatform.SetActive(true);
 
             // Centers each platform on its segment; with z starting at -1 and size 3, the first

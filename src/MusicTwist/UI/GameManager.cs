@@ -1189,7 +1189,7 @@ namespace MusicTwist.UI
 			foreach (Transform platform in transform) {
 				if (platform.gameObject.activeInHierarchy) {
 					try {
-						int aa = int.Parse (platform.name);
+						int.Parse (platform.name);
 						aliveCubes.Add (platform);
 					} catch {
 					}

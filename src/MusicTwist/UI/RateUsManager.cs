@@ -199,8 +199,7 @@ namespace MusicTwist.UI
 
         private static double getIOSVersionNumber()
         {
-            double version = 0;
-            return version;
+            return 0;
         }
 
         public static void rateAndReview()
