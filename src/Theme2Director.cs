@@ -52,8 +52,8 @@ public class Theme2Director : MonoBehaviour, LanreTec.EventListener<LanreTec.Gam
         {
             if (dustRain != null)
             {
-                var rateOverTime = dustRain.emission;
-                rateOverTime.rateOverTime = 0.5f;
+                var emission = dustRain.emission;
+                emission.rateOverTime = 0.5f;
                 var main = dustRain.main;
                 main.simulationSpeed = 1f;
             }
@@ -91,8 +91,8 @@ public class Theme2Director : MonoBehaviour, LanreTec.EventListener<LanreTec.Gam
             GradientController.instance.resetToRuntimeColor();
             if (dustRain != null)
             {
-                var rateOverTime = dustRain.emission;
-                rateOverTime.rateOverTime = 0.3f;
+                var emission = dustRain.emission;
+                emission.rateOverTime = 0.3f;
                 var main = dustRain.main;
                 main.simulationSpeed = 1f;
             }
@@ -102,8 +102,8 @@ public class Theme2Director : MonoBehaviour, LanreTec.EventListener<LanreTec.Gam
             // Dust speeds up only when a streak starts, not on every further combo.
             if (combo == 1 && dustRain != null)
             {
-                var rateOverTime = dustRain.emission;
-                rateOverTime.rateOverTime = 1f;
+                var emission = dustRain.emission;
+                emission.rateOverTime = 1f;
                 var main = dustRain.main;
                 main.simulationSpeed = 2f;
             }

@@ -928,8 +928,8 @@ namespace MusicTwist.UI
 			}
 
 			// Progress is the note time over the last note time.
-			float c = mainTrack.notes[noteIndex].time / mainTrack.notes[mainTrack.notes.Count - 1].time;
-			canvasManager.setValueToProgressBar(c);
+			float progress = mainTrack.notes[noteIndex].time / mainTrack.notes[mainTrack.notes.Count - 1].time;
+			canvasManager.setValueToProgressBar(progress);
 			DiamondUIDirector.updateAllObjects ();
 			canvasManager.readyToTap();
 		}
@@ -1540,7 +1540,7 @@ namespace MusicTwist.UI
 		private Transform getAvailablePlatform(List<GameObject> list, GameObject prefab) {
 			GameObject platform = list.Find (item => item != null && !item.activeSelf);
 			if (platform == null) {
-				platform = Instantiate (prefab, transform) as GameObject;
+				platform = Instantiate (prefab, transform);
 				list.Add (platform);
 			} else {
 				DOTween.Kill (platform.transform, false);
